@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Android.App;
+using Android.Webkit;
+using Android.Widget;
+using SafeChat.Droid.Helpers;
+using SafeChat.Services;
+
+namespace SafeChat.Droid.Activities
+{
+    [Activity(Label = "TermsActivity")]
+    public class TermsActivity : BaseActivity
+    {
+        WebView webView;
+        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            SetContentView(Resource.Layout.activity_terms);
+            RelativeLayout header = FindViewById<RelativeLayout>(Resource.Id.headerRL);
+            header.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
+            webView = FindViewById<WebView>(Resource.Id.webView);
+            loadHtmlTemplate("TermsAndCondition");
+        }
+        protected void loadHtmlTemplate(String templateName)
+        {
+            var assembly = typeof(ICryptoService).GetTypeInfo().Assembly;
+            var resource = assembly.GetManifestResourceNames();
+            Stream stream = assembly.GetManifestResourceStream("SafeChat.Core.Resources.Legal." + templateName + ".html");
+
+            string textContent = "";
+
+            using (var reader = new StreamReader(stream))
+            {
+                textContent = reader.ReadToEnd();
+                webView.LoadData(textContent, "text/html", "UTF-8");
+            }
+        }
+    }
+}
