@@ -19,6 +19,10 @@ namespace SafeChat.Core.Configurations
         /// </summary>
         public IConfigurations GetCurrent()
         {
+            // 0) This machine's server stand-in, chosen by the process environment
+            if (System.Environment.GetEnvironmentVariable("SAFECHAT_ENVIRONMENT") == "Local")
+                return new LocalConfigurations();
+
             // 1) Passing Env Config via Preferences during Login
             if (!string.IsNullOrEmpty(userSettingsService.UserSettings.Environment) &&
                 userSettingsService.UserSettings.Environment.Equals(AuthConstants.EnvironmentSales))
