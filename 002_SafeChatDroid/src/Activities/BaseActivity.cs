@@ -10,7 +10,6 @@ using SafeChat.Droid.Helpers;
 using SafeChat.Droid.Services;
 using SafeChat.Services.Network.Service;
 using Android.Content;
-using SafeChat.Droid.Utility;
 
 namespace SafeChat.Droid.Activities
 {

@@ -9,11 +9,7 @@ using SOLROTIA.Core.Contracts.Logging;
 using SOLROTIA.Core.IoC;
 
 using SafeChat.Services.Network.Service;
-using SOLROTIA.Core.Contracts.StorageRepository;
 using SafeChat.Services.Network;
-using SafeChat.Core.Network.Model;
-using SafeChat.DataAccess.Base;
-using SafeChat.Services.Network.Models;
 using SafeChat.DataAccess;
 using Plugin.Connectivity.Abstractions;
 using Plugin.Connectivity;

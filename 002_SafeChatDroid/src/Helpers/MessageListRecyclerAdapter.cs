@@ -299,8 +299,8 @@ namespace SafeChat.Droid.Helpers {
             intent.PutExtra("DocumentDraftPath", message.DocumentDraftPath);
             intent.PutExtra("DocumentPending", message.DocumentPending);
             intent.PutExtra("MessagePending", message.MessagePending);
-            // IsMilestone carries DocumentAESIV here.
-            intent.PutExtra("IsMilestone", message.DocumentAESIV);
+            // IsMilestone carries the milestone flag; DocumentAESIV goes under its own key above.
+            intent.PutExtra("IsMilestone", message.IsMilestone);
             intent.PutExtra("DocumentStatus", message.DocumentStatus);
             
             mActivity.StartActivity(intent);

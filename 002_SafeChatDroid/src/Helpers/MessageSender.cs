@@ -42,7 +42,7 @@ namespace SafeChat.Droid.Helpers
             active = false;
         }
 
-        public void SendMessage(DataAccess.Models.ChatMessage message)
+        public void SendMessage(SafeChat.DataAccess.Models.ChatMessage message)
         {
             // The queue is keyed by SourceMessageId, so queuing the same message twice sends it
             // once.

@@ -1,0 +1,43 @@
+using System.Threading.Tasks;
+using Android.App;
+using SafeChat.Core.Contracts.Platforms;
+using SafeChat.Core.DTO;
+
+namespace SafeChat.Droid.Impl
+{
+    /// <summary>
+    /// Shows an error as an alert on the activity in front; the user's answer (or Cancel when no
+    /// activity is in front) completes the given task source.
+    /// </summary>
+    public class ErrorView : IErrorView
+    {
+        public Task<ErrorViewAction> showError(ErrorViewModel errorVM, TaskCompletionSource<ErrorViewAction> tcs)
+        {
+            Activity activity = ((App)Application.Context).getCurrentActivity();
+            if (activity == null)
+            {
+                tcs.TrySetResult(ErrorViewAction.Cancel);
+                return tcs.Task;
+            }
+
+            activity.RunOnUiThread(() =>
+            {
+                AlertDialog.Builder alertDiag = new AlertDialog.Builder(activity);
+                alertDiag.SetTitle("Error");
+                alertDiag.SetMessage(errorVM.Summary);
+                alertDiag.SetCancelable(false);
+                alertDiag.SetPositiveButton("OK", (senderAlert, args) =>
+                {
+                    tcs.TrySetResult(ErrorViewAction.Ok);
+                });
+                alertDiag.SetNegativeButton("Report", (senderAlert, args) =>
+                {
+                    tcs.TrySetResult(ErrorViewAction.Report);
+                });
+                alertDiag.Create().Show();
+            });
+
+            return tcs.Task;
+        }
+    }
+}

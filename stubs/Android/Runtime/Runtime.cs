@@ -1,0 +1,37 @@
+// Stands in for Android.Runtime of Mono.Android: JNI handle ownership, the binding attributes, and
+// ResourceIdManager, which here hands the app's generated Resource class to the device's resource table.
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace Android.Runtime
+{
+    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Interface | AttributeTargets.Field)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Assembly)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
+    }
+
+    public static class ResourceIdManager
+    {
+        /// <summary>Called from the static constructors of the generated Resource class: registers
+        /// the calling assembly's resources (ids, layouts, drawables, strings) with the device.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void UpdateIdValues()
+        {
+            Android.StandIn.Resources.Register(Assembly.GetCallingAssembly());
+        }
+    }
+}

@@ -1,0 +1,216 @@
+// The app's own services, managers and repositories (as App registers them on the device stand-in) against the
+// server stand-in: company check, device registration, cases and messages, sending (API and IoT hub), and
+// SELNERIOHttpClient's error paths.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using SOLROTIA.Core.IoC;
+using SafeChat.Core.Exceptions;
+using SafeChat.DataAccess.Managers;
+using SafeChat.DataAccess.Repositories;
+using SafeChat.Droid.Services;
+using SafeChat.Services;
+using SafeChat.Services.Network.Core;
+using SafeChat.Services.Network.Service;
+using Xunit;
+
+namespace SafeChat.Tests.Server
+{
+    /// <summary>One booted app, signed in as the default client of P_SOLROTIACyneNor.</summary>
+    public class SignedInApp : IAsyncLifetime
+    {
+        public async Task InitializeAsync()
+        {
+            TestServer.Ensure();
+            var data = Path.Combine(Path.GetTempPath(), "safechat-server-" + Guid.NewGuid().ToString("N"));
+            var device = Android.StandIn.Device.Boot(typeof(SafeChat.Droid.App).Assembly, data);
+            Assert.True(device.WaitFor("LoginBtn", 30), device.Screen());
+            Assert.True(await DependencyManager.Resolve<TokenService>().AquireTokenAsync());
+            UserSettingsService.Current.Save(new UserSettings { TenantId = "P_SOLROTIACyneNor", Environment = "Production" });
+        }
+
+        /// <summary>Signs out as SettingsActivity does, so the next boot in this process starts signed out.</summary>
+        public Task DisposeAsync()
+        {
+            SafeChat.Droid.IOTHubClient.Current.Disconnect();
+            DeviceInfoService.Current.Delete();
+            CryptoService.Current.Delete();
+            UserSettingsService.Current.Delete();
+            AuthService.Current.Delete();
+            return Task.CompletedTask;
+        }
+
+        public static Task<bool> RegisterAsync()
+        {
+            CryptoService.Current.GenerateSessionKey();
+            CryptoService.Current.SaveKeys();
+            return DeviceApiService.Current.RegisterDevice(AuthService.Current, CryptoService.Current, UserSettingsService.Current, DeviceInfoService.Current, "Failed to register device.");
+        }
+
+        public static async Task EnsureRegisteredAsync()
+        {
+            if (DeviceInfoService.Current.DeviceInfo?.SCID == null) Assert.True(await RegisterAsync());
+        }
+
+        /// <summary>The case's messages as its handler sees them on the firm's side.</summary>
+        public static async Task<JArray> HandlerViewAsync(string handler, string caseId)
+        {
+            var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"oid\":\"" + handler + "\"}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("Authorization", "Bearer x." + claims + ".x");
+                var url = TestServer.Url + "P_SOLROTIACyneNor/handler/cases/" + caseId + "/messages";
+                return (JArray)JObject.Parse(await http.GetStringAsync(url))["Payload"];
+            }
+        }
+    }
+
+    [Collection("Device")]
+    public class ServerJobTests : IClassFixture<SignedInApp>
+    {
+        static IUserSettingsService Settings => UserSettingsService.Current;
+
+        [Fact]
+        public async Task CompanyCheckKnowsTheSeededTenantCaseInsensitivelyAndRefusesAnUnknownOne()
+        {
+            Assert.True(await CompanyApiService.Current.ValidateDbPointerAsync(AuthService.Current, Settings, "p_solrotiacynenor", "x"));
+            var saved = Settings.UserSettings;
+            Settings.Save(new UserSettings { TenantId = "P_NoSuchFirm", Environment = "Production" });
+            try { Assert.False(await CompanyApiService.Current.ValidateDbPointerAsync(AuthService.Current, Settings, "P_NoSuchFirm", "x")); }
+            finally { Settings.Save(saved); }
+        }
+
+        [Fact]
+        public async Task DeviceRegistrationSavesScidAndIotIdentity()
+        {
+            Assert.True(await SignedInApp.RegisterAsync());
+            var info = DeviceInfoService.Current.DeviceInfo;
+            Assert.Matches("^[0-9a-f]{32}$", info.SCID);
+            Assert.True(DateTime.Parse(info.SCIDExpiresOn).ToUniversalTime() > DateTime.UtcNow.AddDays(1));
+            Assert.StartsWith("device-", info.IOTHubInfo.IOTHubId);
+            Assert.Equal(32, Convert.FromBase64String(info.IOTHubInfo.IOTHubKey).Length);
+        }
+
+        [Fact]
+        public async Task CasesAndTwoPagesOfMessagesAreStoredLocally()
+        {
+            await SignedInApp.EnsureRegisteredAsync();
+            var matters = await MatterManager.Current.SyncRecentMattersAsync(100, "x");
+            Assert.Equal(new[] { "M-1001", "M-1002", "M-1003" }, matters.Select(m => m.Id).OrderBy(id => id));
+            Assert.Null(matters.Single(m => m.Id == "M-1003").CaseHandlerId);
+
+            await ChatMessageManager.Current.LoadMessagesFromMatterIdAPIAsync("M-1001", "", 1, 50, 0, "x");
+            await ChatMessageManager.Current.LoadMessagesFromMatterIdAPIAsync("M-1001", "", 2, 50, 0, "x");
+            var repository = DependencyManager.Resolve<IChatMessageRepository>();
+            Assert.True((await repository.GetMessagesFromMatterIdAsync("M-1001", "", 1, 100, 0)).Count >= 60);
+
+            await ChatMessageManager.Current.LoadMessagesFromMatterIdAPIAsync("M-1002", "", 1, 50, 0, "x");
+            var letter = await repository.GetMessageFromSourceIdAsync("M-1002-2");
+            Assert.Equal("engagement-letter.pdf", letter.DocumentFileName);
+            Assert.Equal(32, Convert.FromBase64String(letter.DocumentAESKey).Length);
+            Assert.True((await repository.GetMessageFromSourceIdAsync("M-1002-4")).IsMilestone);
+        }
+
+        [Fact]
+        public async Task SentMessageReachesTheServerAddressedToTheHandler()
+        {
+            await SignedInApp.EnsureRegisteredAsync();
+            var source = Guid.NewGuid().ToString();
+            var stored = await ChatMessageApiService.Current.SendMessage(AuthService.Current, CryptoService.Current, Settings, DeviceInfoService.Current,
+                source, "M-1001", "Can we exchange on Friday?", null, "handler-1", "x");
+            Assert.Equal("client-1", stored.MessageSender.Id);
+            var onServer = (await SignedInApp.HandlerViewAsync("handler-1", "M-1001")).Single(m => (string)m["SourceId"] == source);
+            Assert.Equal("handler-1", (string)onServer["ToUserId"]);
+            Assert.Equal("Can we exchange on Friday?", (string)onServer["Text"]);
+
+            var error = await Assert.ThrowsAsync<ApiException>(() => ChatMessageApiService.Current.SendMessage(AuthService.Current, CryptoService.Current, Settings,
+                DeviceInfoService.Current, Guid.NewGuid().ToString(), "M-1003", "Anyone?", null, null, "Failed to send message."));
+            Assert.Equal("Handler not defined for the matter. Cannot send the message.", error.Details);
+            Assert.False(string.IsNullOrEmpty(error.LogId));
+        }
+
+        [Fact]
+        public async Task IotHubDeliversTheHandlersMessageAndStoresTheClientsOne()
+        {
+            await SignedInApp.EnsureRegisteredAsync();
+            var me = await UserApiService.Current.GetMyDetailsAsync(AuthService.Current, CryptoService.Current, Settings, DeviceInfoService.Current, "x");
+            Settings.Save(UserProfile.ConvertFromUserProfileDTO(me.UserProfile));
+            var hub = SafeChat.Droid.IOTHubClient.Current;
+            var received = new TaskCompletionSource<ChatMessageDTO>();
+            EventHandler<ChatMessageEventArgs> onMessage = (s, e) => received.TrySetResult(e.RTChatMessage);
+            hub.onReceivedMessage += onMessage;
+            try
+            {
+                Assert.True(hub.Conntect(AuthService.Current, DeviceInfoService.Current, CryptoService.Current));
+                var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"oid\":\"handler-1\"}")).TrimEnd('=');
+                using (var http = new HttpClient())
+                {
+                    http.DefaultRequestHeaders.Add("Authorization", "Bearer x." + claims + ".x");
+                    var form = new MultipartFormDataContent { { new StringContent("Searches are back"), "text" } };
+                    (await http.PostAsync(TestServer.Url + "P_SOLROTIACyneNor/handler/cases/M-1001/messages", form)).EnsureSuccessStatusCode();
+                }
+                Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(30000)));
+                Assert.Equal("Searches are back", received.Task.Result.Text);
+                Assert.Equal("handler-1", received.Task.Result.MessageSender.Id);
+
+                var source = Guid.NewGuid().ToString();
+                hub.SendMessage(source, "M-1001", "Sent over the hub", null);
+                for (int i = 0; i < 100 && !(await SignedInApp.HandlerViewAsync("handler-1", "M-1001")).Any(m => (string)m["SourceId"] == source); i++) await Task.Delay(100);
+                Assert.Contains(await SignedInApp.HandlerViewAsync("handler-1", "M-1001"), m => (string)m["SourceId"] == source && (string)m["SenderId"] == "client-1");
+            }
+            finally { hub.onReceivedMessage -= onMessage; }
+        }
+
+        [Fact]
+        public async Task HttpClientReportsNon2xxStatus()
+        {
+            var error = await Assert.ThrowsAsync<ApiException>(() => DependencyManager.Resolve<SELNERIOHttpClient>().GetAsync<bool>("No/Such/Route", "Failed."));
+            Assert.Equal(404, error.StatusCode);
+            Assert.Equal("Failed.", error.Summary);
+        }
+
+        [Fact]
+        public async Task HttpClientReportsNonSuccessReplyWithLogId()
+        {
+            var saved = Settings.UserSettings;
+            Settings.Save(new UserSettings { TenantId = "P_NoSuchFirm", Environment = "Production" });
+            try
+            {
+                var error = await Assert.ThrowsAsync<ApiException>(() => CompanyApiService.Current.GetCompanyDetailsAsync(AuthService.Current, Settings, "Failed to load company."));
+                Assert.Equal("Unknown company identifier 'P_NoSuchFirm'.", error.Details);
+                Assert.Matches("^[0-9a-f]{12}$", error.LogId);
+            }
+            finally { Settings.Save(saved); }
+        }
+
+        [Fact]
+        public async Task HttpClientRefusesWhenOffline()
+        {
+            Android.StandIn.Device.Current.Network("none");
+            try
+            {
+                var error = await Assert.ThrowsAsync<ApiException>(() => CompanyApiService.Current.GetCompanyDetailsAsync(AuthService.Current, Settings, "x"));
+                Assert.Equal(-8000, error.StatusCode);
+            }
+            finally { Android.StandIn.Device.Current.Network("wifi"); }
+        }
+
+        [Fact]
+        public async Task HttpClientRenewsAnExpiredTokenSilently()
+        {
+            var old = AuthService.Current.AuthInfo;
+            var expiredJwt = "x." + Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"oid\":\"client-1\",\"exp\":1}")).TrimEnd('=') + ".x";
+            AuthService.Current.Save(new AuthInfo { UserObjId = old.UserObjId, AccessToken = expiredJwt, ExpiresOn = DateTime.Now.AddMinutes(-1).Ticks });
+
+            var details = await CompanyApiService.Current.GetCompanyDetailsAsync(AuthService.Current, Settings, "x");
+
+            Assert.Equal("SOLROTIA Cyne Nor Solicitors", details.Name);
+            Assert.True(AuthService.Current.AuthInfo.ExpiresOn > DateTime.Now.Ticks);
+            Assert.NotEqual(expiredJwt, AuthService.Current.AuthInfo.AccessToken);
+        }
+    }
+}
