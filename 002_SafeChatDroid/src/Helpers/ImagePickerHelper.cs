@@ -34,9 +34,9 @@ namespace SafeChat.Droid.Helpers
         }
 
         /// <summary>
-        /// A file URI gives its path. A content URI gives its data column, or, for a document URI
-        /// (column 0 "image:1234"), the data column of that media id in the external images table.
-        /// Null when the provider does not know the file.
+        /// A file URI gives its path. For a content URI the text after the last colon of its first
+        /// column (e.g. "image:1234") is the media id, whose data column in the external images
+        /// table is the path. Null when the media store does not know the file.
         /// </summary>
         public static string GetActualPathForFile(Android.Net.Uri uri, Context context)
         {
@@ -51,11 +51,6 @@ namespace SafeChat.Droid.Helpers
                 if (cursor == null || !cursor.MoveToFirst())
                 {
                     return null;
-                }
-                int dataColumn = cursor.GetColumnIndex(MediaStore.Images.Media.InterfaceConsts.Data);
-                if (dataColumn >= 0)
-                {
-                    return cursor.GetString(dataColumn);
                 }
                 string documentId = cursor.GetString(0);
                 id = documentId.Substring(documentId.LastIndexOf(":") + 1);

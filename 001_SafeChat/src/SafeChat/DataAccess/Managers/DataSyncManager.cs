@@ -5,6 +5,7 @@ using SafeChat.Services.Network.Service;
 using SafeChat.Services.Util;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Models = SafeChat.DataAccess.Models;
@@ -155,6 +156,9 @@ namespace SafeChat.DataAccess.Managers
 
                     await saveRecentMessages(recentCase.ChatMessages);
                 }
+
+                // Stamped like MatterManager's batch, so a fetch running at the same time does not delete them.
+                casesToInsert.Concat(casesToUpdate).ToList().ForEach(matter => matter.LastModified = DateTime.UtcNow);
 
                 if (casesToInsert.Count > 0)
                 {
