@@ -16,11 +16,6 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }
-        public bool NoHistory { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -66,7 +61,6 @@ namespace Android.App
     {
         public virtual void OnCreate() { }
 
-        public virtual void OnDestroy() { }
     }
 
     public class Activity : ContextWrapper
@@ -86,8 +80,6 @@ namespace Android.App
         public Application Application => (Application)Android.App.Application.Context;
 
         public override Context ApplicationContext => Android.App.Application.Context;
-
-        public bool IsFinishing => Record != null && Record.Finishing;
 
         public string Title { get; set; }
 

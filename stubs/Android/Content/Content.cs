@@ -60,9 +60,7 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionChooser = "android.intent.action.CHOOSER";
-        public const string ActionView = "android.intent.action.VIEW";
         public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
         public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
         public const string ExtraIntent = "android.intent.extra.INTENT";
@@ -87,15 +85,13 @@ namespace Android.Content
 
         public Android.Net.Uri Data { get; set; }
 
-        public ActivityFlags Flags { get; set; }
+        public ActivityFlags Flags { get; private set; }
 
         public Intent SetType(string type) { Type = type; return this; }
 
         public Intent SetAction(string action) { Action = action; return this; }
 
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
 
@@ -110,7 +106,6 @@ namespace Android.Content
         Intent Put(string name, object value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, long value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, string[] value) => Put(name, value);
         public Intent PutExtra(string name, Android.Net.Uri value) => Put(name, value);
@@ -120,8 +115,6 @@ namespace Android.Content
         public string GetStringExtra(string name) => Extras.TryGetValue(name, out var v) ? v as string : null;
 
         public int GetIntExtra(string name, int defaultValue) => Extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-
-        public long GetLongExtra(string name, long defaultValue) => Extras.TryGetValue(name, out var v) && v is long l ? l : defaultValue;
 
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
 
@@ -249,9 +242,6 @@ namespace Android.Content
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
             => MediaStoreTable.Query(uri, selection, selectionArgs);
 
-        public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(MediaStoreTable.PathOf(uri));
-
-        public string GetType(Android.Net.Uri uri) => MediaStoreTable.MimeType(MediaStoreTable.PathOf(uri));
     }
 }
 
@@ -296,10 +286,4 @@ namespace Android.Content.PM
 
     public enum Permission { Denied = -1, Granted = 0 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-
-    [Flags]
-    public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, Keyboard = 16, KeyboardHidden = 32 }
-
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 }

@@ -36,7 +36,6 @@ namespace Android.Provider
                 {
                     public const string Id = "_id";
                     public const string Data = "_data";
-                    public const string DisplayName = "_display_name";
                 }
             }
         }
@@ -47,9 +46,7 @@ namespace Android.Database
 {
     public interface ICursor : IDisposable
     {
-        int Count { get; }
         bool MoveToFirst();
-        bool MoveToNext();
         int GetColumnIndex(string columnName);
         int GetColumnIndexOrThrow(string columnName);
         string GetString(int columnIndex);
@@ -157,9 +154,7 @@ namespace Android.StandIn
 
             public Cursor(string[] columns, List<string[]> rows) { this.columns = columns; this.rows = rows; }
 
-            public int Count => rows.Count;
             public bool MoveToFirst() { position = 0; return rows.Count > 0; }
-            public bool MoveToNext() { position++; return position < rows.Count; }
             public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
 
             public int GetColumnIndexOrThrow(string columnName)

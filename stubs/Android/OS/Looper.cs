@@ -155,19 +155,8 @@ namespace Android.OS
         public bool PostDelayed(Action action, long delayMillis) { looper.Post(action, TimeSpan.FromMilliseconds(delayMillis)); return true; }
     }
 
-    /// <summary>Saved state and intent extras: a string-keyed map of values.</summary>
+    /// <summary>Saved instance state; the device never kills activities, so none is ever handed back.</summary>
     public class Bundle : Java.Lang.Object
     {
-        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-
-        public void PutString(string key, string value) => Values[key] = value;
-
-        public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
-
-        public System.Collections.Generic.ICollection<string> KeySet() => Values.Keys;
-
-        public object Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
     }
 }

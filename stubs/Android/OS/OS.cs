@@ -26,9 +26,9 @@ namespace Android.OS
 
     public static class StrictMode
     {
-        public static VmPolicy CurrentVmPolicy { get; private set; }
+        static VmPolicy vmPolicy;
 
-        public static void SetVmPolicy(VmPolicy policy) => CurrentVmPolicy = policy;
+        public static void SetVmPolicy(VmPolicy policy) => vmPolicy = policy;
 
         public sealed class VmPolicy : Java.Lang.Object
         {

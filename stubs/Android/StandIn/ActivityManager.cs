@@ -70,7 +70,7 @@ namespace Android.StandIn
             }
             var target = intent.Action == Intent.ActionChooser ? (Intent)intent.GetExtra(Intent.ExtraIntent) : intent;
             if (target != null && (target.Action == Android.Provider.MediaStore.ActionImageCapture
-                || target.Action == Intent.ActionGetContent || target.Action == Intent.ActionPick))
+                || target.Action == Intent.ActionGetContent))
             {
                 Post(() =>
                 {

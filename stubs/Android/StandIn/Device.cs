@@ -53,10 +53,6 @@ namespace Android.StandIn
         {
             var device = Current ?? new Device();
             var looper = Looper.MainLooper;
-            device.Run(() =>
-            {
-                foreach (var r in ActivityManager.Stack.ToList()) r.Finishing = true;
-            });
             if (Current != null) { ActivityManager.FinishAll(); device.WaitIdle(); }
             if (Current == null)
                 looper.UnhandledException += e => device.Show("crash", e.GetType().Name + ": " + e.Message);
@@ -166,7 +162,8 @@ namespace Android.StandIn
         {
             Run(() =>
             {
-                if (ActivityManager.Top?.Activity.Dialogs.Any(d => d.IsShowing) == true && !(ActivityManager.Top.Activity.Dialogs.All(d => !d.IsShowing || d is ProgressDialog)))
+                // A shown dialog is modal: the views behind it take no input.
+                if (ActivityManager.Top?.Activity.Dialogs.Concat(ActivityManager.LooseDialogs).Any(d => d.IsShowing) == true)
                     throw new InvalidOperationException("A dialog is open: press one of its buttons or go back");
                 var view = FindView(id) ?? throw new InvalidOperationException("No view '" + id + "' on the screen");
                 if (!view.Enabled) throw new InvalidOperationException(id + " is disabled");

@@ -57,14 +57,6 @@ namespace Android.Support.V4.App
             public Android.App.Notification Build() => n;
         }
     }
-
-    public class NotificationManagerCompat : Java.Lang.Object
-    {
-        public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat();
-
-        public void Notify(int id, Android.App.Notification notification) =>
-            ((Android.App.NotificationManager)Device.SystemService(Context.NotificationService)).Notify(id, notification);
-    }
 }
 
 namespace Android.Support.V4.Content
@@ -150,12 +142,9 @@ namespace Android.Support.V7.Widget
 
         public RecyclerView(Context context) : base(context) { }
 
-        public LayoutManager GetLayoutManager() => layout;
         LayoutManager layout;
 
         public void SetLayoutManager(LayoutManager layout) => this.layout = layout;
-
-        public Adapter GetAdapter() => adapter;
 
         public void SetAdapter(Adapter adapter)
         {
@@ -200,8 +189,6 @@ namespace Android.Support.V7.Widget
 
             public int AdapterPosition { get; internal set; } = -1;
 
-            public int LayoutPosition => AdapterPosition;
-
             public int ItemViewType { get; internal set; }
         }
 
@@ -222,7 +209,6 @@ namespace Android.Support.V7.Widget
             public void NotifyDataSetChanged() => Changed();
             public void NotifyItemInserted(int position) => Changed();
             public void NotifyItemChanged(int position) => Changed();
-            public void NotifyItemRemoved(int position) => Changed();
         }
     }
 }

@@ -10,15 +10,11 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-    public enum Keycode { Unknown = 0, Back = 4, Enter = 66, Del = 67 }
+    public enum Keycode { Unknown = 0, Back = 4 }
 
-    public enum KeyEventActions { Down = 0, Up = 1 }
-
+    /// <summary>A key press; the device's input is typed text, so views see none (as with soft keyboards).</summary>
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
-        public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
     }
 
     public class View : Java.Lang.Object
@@ -70,11 +66,6 @@ namespace Android.Views
 
         public event EventHandler<KeyEventArgs> KeyPress;
 
-        protected void RaiseKeyPress(Keycode code)
-        {
-            KeyPress?.Invoke(this, new KeyEventArgs(false, code, new KeyEvent(KeyEventActions.Down, code)));
-        }
-
         public T FindViewById<T>(int id) where T : View => (T)Find(v => v.Id == id && id != 0);
 
         internal View Find(Func<View, bool> match)
@@ -102,10 +93,6 @@ namespace Android.Views
         readonly List<View> children = new List<View>();
 
         public ViewGroup(Context context) : base(context) { }
-
-        public int ChildCount => children.Count;
-
-        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
 
         public void AddView(View child)
         {

@@ -20,7 +20,6 @@ namespace Android.Webkit
     public class WebViewClient : Java.Lang.Object
     {
         public virtual void OnPageStarted(WebView view, string url, Android.Graphics.Bitmap favicon) { }
-        public virtual void OnPageFinished(WebView view, string url) { }
         public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
         public virtual void OnReceivedSslError(WebView view, SslErrorHandler handler, Android.Net.Http.SslError error) => handler.Cancel();
     }
@@ -29,7 +28,6 @@ namespace Android.Webkit
     {
         public bool Canceled { get; private set; }
         public void Cancel() => Canceled = true;
-        public void Proceed() => Canceled = false;
     }
 
     public class WebView : View
@@ -50,7 +48,6 @@ namespace Android.Webkit
             Url = "data:" + mimeType;
             client.OnPageStarted(this, Url, null);
             pageText = mimeType != null && mimeType.Contains("html") ? TextOf(data) : data ?? "";
-            client.OnPageFinished(this, Url);
         }
 
         /// <summary>The device has no browser engine: the page is named by its URL, its text shown for files.</summary>
@@ -65,7 +62,6 @@ namespace Android.Webkit
                 var content = System.IO.File.ReadAllText(new Uri(url).LocalPath);
                 pageText = url.EndsWith(".html") || url.EndsWith(".htm") ? TextOf(content) : content;
             }
-            client.OnPageFinished(this, url);
         }
 
         /// <summary>Visible text of an HTML document, block elements as line breaks.</summary>

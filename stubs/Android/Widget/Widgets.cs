@@ -17,11 +17,7 @@ namespace Android.Widget
         public virtual string Text
         {
             get => text;
-            set
-            {
-                text = value ?? "";
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text));
-            }
+            set => text = value ?? "";
         }
 
         public string Hint { get; set; }
@@ -29,8 +25,6 @@ namespace Android.Widget
         public Color StandInTextColor { get; private set; }
 
         public void SetTextColor(Color color) => StandInTextColor = color;
-
-        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 
         public override string StandInText => Text;
     }
@@ -99,11 +93,6 @@ namespace Android.Widget
         public Switch(Context context) : base(context) { }
     }
 
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
-    }
-
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
@@ -133,11 +122,6 @@ namespace Android.Widget
     public class ImageButton : ImageView
     {
         public ImageButton(Context context) : base(context) { }
-    }
-
-    public class ProgressBar : View
-    {
-        public ProgressBar(Context context) : base(context) { }
     }
 
     public class LinearLayout : ViewGroup
@@ -203,11 +187,3 @@ namespace Android.Widget
     }
 }
 
-namespace Android.Text
-{
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string text) { Text = text; }
-        public string Text { get; }
-    }
-}
