@@ -30,7 +30,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task InsertChatMatterUserAsync(List<ChatMatterUser> matterUsers)
         {
-            return AppDatabase.Connection.InsertAllAsync(matterUsers);
+            return AppDatabase.Connection.InsertAllAsync(matterUsers, false);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task UpdateChatMatterUsersAsync(List<ChatMatterUser> matterUsers)
         {
-            return AppDatabase.Connection.UpdateAllAsync(matterUsers);
+            return AppDatabase.Connection.UpdateAllAsync(matterUsers, false);
         }
 
         public Task DeleteRecordsBeforeAsync(DateTime date)

@@ -31,7 +31,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task InsertMessagesAsync(List<ChatMessage> messages)
         {
-            return AppDatabase.Connection.InsertAllAsync(messages);
+            return AppDatabase.Connection.InsertAllAsync(messages, false);
         }
 
         public Task<int> UpdateMessageAsync(ChatMessage message)
@@ -64,7 +64,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task UpdateMessagesAsync(List<ChatMessage> messages)
         {
-            return AppDatabase.Connection.UpdateAllAsync(messages);
+            return AppDatabase.Connection.UpdateAllAsync(messages, false);
         }
 
         public Task DeleteMessageAsync(ChatMessage message)

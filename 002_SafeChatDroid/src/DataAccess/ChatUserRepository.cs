@@ -25,7 +25,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task InsertChatUsersAsync(List<ChatUser> chatUsers)
         {
-            return AppDatabase.Connection.InsertAllAsync(chatUsers);
+            return AppDatabase.Connection.InsertAllAsync(chatUsers, false);
         }
 
         public Task UpdateChatUserAsync(ChatUser chatUser)
@@ -35,7 +35,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task UpdateChatUsersAsync(List<ChatUser> chatUsers)
         {
-            return AppDatabase.Connection.UpdateAllAsync(chatUsers);
+            return AppDatabase.Connection.UpdateAllAsync(chatUsers, false);
         }
 
         public Task<ChatUser> GetChatUserAsync(string userId)

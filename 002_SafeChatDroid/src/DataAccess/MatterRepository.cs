@@ -9,6 +9,8 @@ namespace SafeChat.Droid.DataAccess
 {
     /// <summary>
     /// Matters on the app database's shared connection, which the repository does not own.
+    /// Batches (here and in the other repositories) run without a savepoint transaction, since the
+    /// managers write from several threads at once on that one connection.
     /// </summary>
     public class MatterRepository : IMatterRepository
     {
@@ -29,7 +31,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task InsertMattersAsync(List<Matter> matters)
         {
-            return AppDatabase.Connection.InsertAllAsync(matters);
+            return AppDatabase.Connection.InsertAllAsync(matters, false);
         }
 
         public Task UpdateMatterAsync(Matter matter)
@@ -39,7 +41,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task UpdateMattersAsync(List<Matter> matters)
         {
-            return AppDatabase.Connection.UpdateAllAsync(matters);
+            return AppDatabase.Connection.UpdateAllAsync(matters, false);
         }
 
         public Task<Matter> GetMatterFromMatterIdAsync(string matterId)
