@@ -125,6 +125,8 @@ namespace SafeChat.Droid.Activities
             ProfileImageUploadDownloadHelper.Current.DeleteProfileImage();
             SOLROTIAFirebaseMessagingService.Delete();
             IOTHubClient.Current.onReceivedMessage -= ChatMessageManager.Current.OnNewMessageReceived;
+            // Else the next sign-in stays on this device id, whose messages the new session key cannot read.
+            IOTHubClient.Current.Disconnect();
             this.FinishAffinity();
             StartActivity(typeof(SplashActivity));
 

@@ -1,0 +1,25 @@
+// Issue 11: the case list's "Company Details" shows the signed-in firm's details from the server, through the app on the device stand-in.
+using System;
+using System.Linq;
+using Xunit;
+
+namespace SafeChat.Tests.Jobs
+{
+    [Collection("Device")]
+    public class CompanyDetailsTests : IDisposable
+    {
+        public void Dispose() => Walk.SignOut();
+
+        [Theory]
+        [InlineData("acme", "Acme Legal LLP", "P_acme", "Wile E. Coyote", "020 7946 0999", "help@acme.example.com")]
+        [InlineData("dpssales", "SOLROTIA Cyne Nor Solicitors", "P_SOLROTIACyneNor", "Margaret Cyne", "020 7946 0000", "office@cynenor.example.com")]
+        public void CaseListOpensTheSignedInFirmsDetails(string code, params string[] details)
+        {
+            var device = Walk.SignIn(code);
+            device.Tap("companyBtn");
+            Assert.True(device.WaitFor("== CompanyDetailsActivity =="), device.Screen());
+            Assert.Equal(details, new[] { "nameTextView", "dbpointerTextView", "contactNameTextView", "phoneTextView", "emailTextView" }
+                .Select(id => device.FindView(id).StandInText));
+        }
+    }
+}
