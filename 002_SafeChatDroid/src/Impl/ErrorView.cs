@@ -13,7 +13,8 @@ namespace SafeChat.Droid.Impl
     {
         public Task<ErrorViewAction> showError(ErrorViewModel errorVM, TaskCompletionSource<ErrorViewAction> tcs)
         {
-            Activity activity = ((App)Application.Context).getCurrentActivity();
+            // Only BaseActivity sets the current activity; the login screen is the Forms host.
+            Activity activity = ((App)Application.Context).getCurrentActivity() ?? Xamarin.Forms.Forms.Context as Activity;
             if (activity == null)
             {
                 tcs.TrySetResult(ErrorViewAction.Cancel);

@@ -42,6 +42,8 @@ namespace Android.StandIn
             Directory.CreateDirectory(dataFolder);
             // HOME is where Environment.GetFolderPath(Personal) points: the app's private files.
             Environment.SetEnvironmentVariable("HOME", dataFolder);
+            // .NET on Linux maps Personal to HOME/Documents, and to "" while that folder is missing.
+            Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
         }
 
         public string DataDir => DataFolder;
