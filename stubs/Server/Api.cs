@@ -49,7 +49,7 @@ public class Api
             {
                 Status = f.Status == 401 ? "Unauthorized" : "Error",
                 ErrorDetails = new ErrorDetailsDTO { Message = f.Message, LogId = logId }
-            }));
+            }, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
         }
     }
 
@@ -166,7 +166,7 @@ public class Api
             DocumentDetails = d == null ? null : new DocumentDetailsDTO
             {
                 Version = d.Version, Note = d.Note, Lettername = d.Lettername, FileName = d.FileName, OnDate = Store.Utc(d.OnDate),
-                LastAccessed = Store.Utc(d.LastAccessed), AESKey = d.Key, AESIV = d.IV, Status = "Available"
+                LastAccessed = Store.Utc(d.LastAccessed), AESKey = d.Key, AESIV = d.IV, Status = d.Status
             }
         };
     }
@@ -212,7 +212,7 @@ public class Api
     }
 
     /// <summary>The case handler's message, with an optional document encrypted under its own key: stored and pushed to the client's devices.</summary>
-    async Task<MessageRec> PostFromHandler(Caller c, string caseId, string text, bool milestone, string note, IFormFile file)
+    async Task<MessageRec> PostFromHandler(Caller c, string caseId, string text, bool milestone, string note, string status, IFormFile file)
     {
         CaseRec kase;
         lock (store.Gate) kase = c.Tenant.Cases.FirstOrDefault(x => x.Id == caseId) ?? throw new ApiFail("Matter '" + caseId + "' not found.", 404);
@@ -226,7 +226,7 @@ public class Api
             var name = Path.GetFileName(file.FileName);
             doc = new DocRec
             {
-                VersionId = versionId, Tenant = c.Tenant.Id, CaseId = caseId, FileName = name, Lettername = Path.GetFileNameWithoutExtension(name),
+                VersionId = versionId, Tenant = c.Tenant.Id, CaseId = caseId, FileName = name, Lettername = name, Status = status ?? "Available",
                 Note = note, Key = Convert.ToBase64String(ServerCrypto.Random(32)), IV = Convert.ToBase64String(ServerCrypto.Random(16)),
                 OnDate = DateTime.UtcNow, UploaderId = c.User.Id, BlobPath = caseId + "/" + versionId + "/" + name
             };
@@ -298,6 +298,7 @@ public class Api
                 s.DeviceId = d.Id;
                 store.Devices[d.Id] = d;
                 store.Sessions[s.Scid] = s;
+                store.SaveState();
                 Console.WriteLine($"device: {c.User.Id} registered {d.Id} (UDID {udid}), SCID {s.Scid}");
                 return Encrypted(s, new DeviceInfo { SCID = s.Scid, SCIDExpiresOn = Store.Utc(s.Expires), IOTHubInfo = new IOTHubInfo { IOTHubId = d.Id, IOTHubKey = d.Key } });
             }
@@ -438,12 +439,12 @@ public class Api
         });
 
         // The firm's side: the case handler (bearer token of the handler) posts text, a milestone flag and an optional
-        // document as multipart form fields text, milestone, note, file; or JSON {"text", "milestone"}.
+        // document as multipart form fields text, milestone, note, status (of the document, default Available), file; or JSON {"text", "milestone"}.
         var handler = app.MapGroup("/{tenant}/handler");
         handler.MapPost("cases/{caseId}/messages", async (string tenant, string caseId, HttpContext ctx) =>
         {
             var c = Authenticate(ctx, tenant);
-            string text, note = null;
+            string text, note = null, status = null;
             bool milestone;
             IFormFile file = null;
             if (ctx.Request.HasFormContentType)
@@ -451,6 +452,7 @@ public class Api
                 var form = await ctx.Request.ReadFormAsync();
                 text = form["text"];
                 note = form["note"];
+                status = form["status"];
                 milestone = bool.TryParse(form["milestone"], out var b) && b;
                 file = form.Files.GetFile("file");
             }
@@ -460,7 +462,7 @@ public class Api
                 text = (string)body["text"];
                 milestone = (bool?)body["milestone"] ?? false;
             }
-            var m = await PostFromHandler(c, caseId, text, milestone, note, file);
+            var m = await PostFromHandler(c, caseId, text, milestone, note, status, file);
             lock (store.Gate) return Plain(MessageDto(m));
         });
 

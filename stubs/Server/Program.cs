@@ -1,5 +1,5 @@
 // Stands in for the firm's servers: the SELNERIO API, the Azure IoT hub and (through Azurite) Blob storage, on
-// http://localhost:5080 (override with --urls). Seed data: seed.json and docs/; RSA private key: rsa-private.xml.
+// http://localhost:5080 (override with --urls). Registered devices: --state FILE (default $TMPDIR/safechat-server-devices.json). Seed data: seed.json and docs/; RSA private key: rsa-private.xml.
 using SafeChat.Server;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -9,6 +9,8 @@ var app = builder.Build();
 
 var root = AppContext.BaseDirectory;
 var store = Store.Load(Path.Combine(root, "seed.json"));
+store.StatePath = builder.Configuration["state"] ?? Path.Combine(Path.GetTempPath(), "safechat-server-devices.json");
+store.LoadState();
 var crypto = new ServerCrypto(File.ReadAllText(Path.Combine(root, "rsa-private.xml")));
 var blobs = new Blobs();
 app.Lifetime.ApplicationStopping.Register(blobs.Dispose);

@@ -9,7 +9,7 @@ public class UserRec
 {
     public string Id, FirstName, LastName, Email, Mobile;
     public bool Handler, EmailMeDocs, EmailMeMilestones, TextMeDocs, TextMeMilestones;
-    [JsonIgnore] public byte[] Picture;
+    public byte[] Picture; // seed: Base64 PNG
     [JsonIgnore] public DateTime LastUsed = DateTime.UtcNow;
 }
 
@@ -33,7 +33,7 @@ public class CaseRec
 
 public class History { public int Count; public DateTime Start; public double Hours; public List<string> Texts; }
 public class SeedMessage { public string From, Text; public DateTime At; public bool Milestone; public SeedDoc Document; }
-public class SeedDoc { public string VersionId, File, Lettername, Note, Key, IV; }
+public class SeedDoc { public string VersionId, File, Lettername, Note, Key, IV, Status = "Available"; }
 
 public class MessageRec
 {
@@ -46,7 +46,7 @@ public class MessageRec
 
 public class DocRec
 {
-    public string VersionId, Tenant, CaseId, FileName, Lettername, Note, Key, IV, BlobPath, UploaderId, SeedFile;
+    public string VersionId, Tenant, CaseId, FileName, Lettername, Note, Key, IV, BlobPath, UploaderId, SeedFile, Status;
     public int Version = 1;
     public DateTime OnDate;
     public DateTime? LastAccessed;
@@ -100,7 +100,7 @@ public class Store
                     if (d != null)
                         store.Docs[d.VersionId] = new DocRec
                         {
-                            VersionId = d.VersionId, Tenant = t.Id, CaseId = c.Id, FileName = d.File, Lettername = d.Lettername,
+                            VersionId = d.VersionId, Tenant = t.Id, CaseId = c.Id, FileName = d.File, Lettername = d.Lettername, Status = d.Status,
                             Note = d.Note, Key = d.Key, IV = d.IV, OnDate = m.At, UploaderId = m.From, SeedFile = d.File,
                             BlobPath = c.Id + "/" + d.VersionId + "/" + d.File
                         };
@@ -123,6 +123,23 @@ public class Store
         Messages.Add(m);
         if (m.Posted > c.LastUpdated) c.LastUpdated = m.Posted;
         return m;
+    }
+
+    /// <summary>Registered devices and their sessions outlive a restart (as the firm's database keeps them): kept in StatePath.</summary>
+    public string StatePath;
+    class State { public Dictionary<string, SessionRec> Sessions = new(); public Dictionary<string, DeviceRec> Devices = new(); }
+
+    public void LoadState()
+    {
+        if (StatePath == null || !File.Exists(StatePath)) return;
+        var state = JsonConvert.DeserializeObject<State>(File.ReadAllText(StatePath));
+        Sessions = state.Sessions; Devices = state.Devices;
+    }
+
+    /// <summary>Call under Gate.</summary>
+    public void SaveState()
+    {
+        if (StatePath != null) File.WriteAllText(StatePath, JsonConvert.SerializeObject(new State { Sessions = Sessions, Devices = Devices }));
     }
 
     public CaseRec FindCase(string tenant, string caseId) =>

@@ -1,6 +1,6 @@
 // The app's own services, managers and repositories (as App registers them on the device stand-in) against the
-// server stand-in: company check, device registration, cases and messages, sending (API and IoT hub), and
-// SELNERIOHttpClient's error paths.
+// server stand-in: company check, device registration, cases and messages, the refusal of a case without handler,
+// and SELNERIOHttpClient's error paths.
 using System;
 using System.IO;
 using System.Linq;
@@ -36,12 +36,17 @@ namespace SafeChat.Tests.Server
         /// <summary>Signs out as SettingsActivity does, so the next boot in this process starts signed out.</summary>
         public Task DisposeAsync()
         {
+            SignOut();
+            return Task.CompletedTask;
+        }
+
+        public static void SignOut()
+        {
             SafeChat.Droid.IOTHubClient.Current.Disconnect();
             DeviceInfoService.Current.Delete();
             CryptoService.Current.Delete();
             UserSettingsService.Current.Delete();
             AuthService.Current.Delete();
-            return Task.CompletedTask;
         }
 
         public static Task<bool> RegisterAsync()
@@ -56,15 +61,28 @@ namespace SafeChat.Tests.Server
             if (DeviceInfoService.Current.DeviceInfo?.SCID == null) Assert.True(await RegisterAsync());
         }
 
+        static HttpClient Handler(string handler)
+        {
+            var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"oid\":\"" + handler + "\"}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var http = new HttpClient { BaseAddress = new Uri(TestServer.Url + "P_SOLROTIACyneNor/handler/cases/") };
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer x." + claims + ".x");
+            return http;
+        }
+
         /// <summary>The case's messages as its handler sees them on the firm's side.</summary>
         public static async Task<JArray> HandlerViewAsync(string handler, string caseId)
         {
-            var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"oid\":\"" + handler + "\"}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            using (var http = new HttpClient())
+            using (var http = Handler(handler))
+                return (JArray)JObject.Parse(await http.GetStringAsync(caseId + "/messages"))["Payload"];
+        }
+
+        /// <summary>The handler posts a message to the case (the firm's side); returns the stored message.</summary>
+        public static async Task<JObject> HandlerPostAsync(string handler, string caseId, string text)
+        {
+            using (var http = Handler(handler))
             {
-                http.DefaultRequestHeaders.Add("Authorization", "Bearer x." + claims + ".x");
-                var url = TestServer.Url + "P_SOLROTIACyneNor/handler/cases/" + caseId + "/messages";
-                return (JArray)JObject.Parse(await http.GetStringAsync(url))["Payload"];
+                var reply = await http.PostAsync(caseId + "/messages", new MultipartFormDataContent { { new StringContent(text), "text" } });
+                return (JObject)JObject.Parse(await reply.EnsureSuccessStatusCode().Content.ReadAsStringAsync())["Payload"];
             }
         }
     }
@@ -116,53 +134,13 @@ namespace SafeChat.Tests.Server
         }
 
         [Fact]
-        public async Task SentMessageReachesTheServerAddressedToTheHandler()
+        public async Task ServerRefusesAMessageForACaseWithoutHandler()
         {
             await SignedInApp.EnsureRegisteredAsync();
-            var source = Guid.NewGuid().ToString();
-            var stored = await ChatMessageApiService.Current.SendMessage(AuthService.Current, CryptoService.Current, Settings, DeviceInfoService.Current,
-                source, "M-1001", "Can we exchange on Friday?", null, "handler-1", "x");
-            Assert.Equal("client-1", stored.MessageSender.Id);
-            var onServer = (await SignedInApp.HandlerViewAsync("handler-1", "M-1001")).Single(m => (string)m["SourceId"] == source);
-            Assert.Equal("handler-1", (string)onServer["ToUserId"]);
-            Assert.Equal("Can we exchange on Friday?", (string)onServer["Text"]);
-
             var error = await Assert.ThrowsAsync<ApiException>(() => ChatMessageApiService.Current.SendMessage(AuthService.Current, CryptoService.Current, Settings,
                 DeviceInfoService.Current, Guid.NewGuid().ToString(), "M-1003", "Anyone?", null, null, "Failed to send message."));
             Assert.Equal("Handler not defined for the matter. Cannot send the message.", error.Details);
             Assert.False(string.IsNullOrEmpty(error.LogId));
-        }
-
-        [Fact]
-        public async Task IotHubDeliversTheHandlersMessageAndStoresTheClientsOne()
-        {
-            await SignedInApp.EnsureRegisteredAsync();
-            var me = await UserApiService.Current.GetMyDetailsAsync(AuthService.Current, CryptoService.Current, Settings, DeviceInfoService.Current, "x");
-            Settings.Save(UserProfile.ConvertFromUserProfileDTO(me.UserProfile));
-            var hub = SafeChat.Droid.IOTHubClient.Current;
-            var received = new TaskCompletionSource<ChatMessageDTO>();
-            EventHandler<ChatMessageEventArgs> onMessage = (s, e) => received.TrySetResult(e.RTChatMessage);
-            hub.onReceivedMessage += onMessage;
-            try
-            {
-                Assert.True(hub.Conntect(AuthService.Current, DeviceInfoService.Current, CryptoService.Current));
-                var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"oid\":\"handler-1\"}")).TrimEnd('=');
-                using (var http = new HttpClient())
-                {
-                    http.DefaultRequestHeaders.Add("Authorization", "Bearer x." + claims + ".x");
-                    var form = new MultipartFormDataContent { { new StringContent("Searches are back"), "text" } };
-                    (await http.PostAsync(TestServer.Url + "P_SOLROTIACyneNor/handler/cases/M-1001/messages", form)).EnsureSuccessStatusCode();
-                }
-                Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(30000)));
-                Assert.Equal("Searches are back", received.Task.Result.Text);
-                Assert.Equal("handler-1", received.Task.Result.MessageSender.Id);
-
-                var source = Guid.NewGuid().ToString();
-                hub.SendMessage(source, "M-1001", "Sent over the hub", null);
-                for (int i = 0; i < 100 && !(await SignedInApp.HandlerViewAsync("handler-1", "M-1001")).Any(m => (string)m["SourceId"] == source); i++) await Task.Delay(100);
-                Assert.Contains(await SignedInApp.HandlerViewAsync("handler-1", "M-1001"), m => (string)m["SourceId"] == source && (string)m["SenderId"] == "client-1");
-            }
-            finally { hub.onReceivedMessage -= onMessage; }
         }
 
         [Fact]

@@ -13,6 +13,7 @@ namespace SafeChat.Tests.Server
         public const string Url = "http://localhost:5080/";
         static readonly object gate = new object();
         static Process process;
+        static string state;
         static bool ready;
 
         /// <summary>Call first in any test that talks to the server; also selects the Local settings.</summary>
@@ -24,12 +25,11 @@ namespace SafeChat.Tests.Server
                 if (ready) return;
                 if (!Listening())
                 {
-                    var root = new DirectoryInfo(AppContext.BaseDirectory);
-                    var configuration = root.Parent.Name; // .../bin/<Configuration>/net10.0/
-                    while (!File.Exists(Path.Combine(root.FullName, "SafeChat.sln"))) root = root.Parent;
-                    var dll = Path.Combine(root.FullName, "stubs", "Server", "bin", configuration, "net10.0", "SafeChat.Server.dll");
+                    var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name; // .../bin/<Configuration>/net10.0/
+                    var dll = Path.Combine(Root, "stubs", "Server", "bin", configuration, "net10.0", "SafeChat.Server.dll");
                     var log = Path.Combine(Path.GetTempPath(), "safechat-test-server.log");
-                    var psi = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                    state = Path.Combine(Path.GetTempPath(), "safechat-test-devices-" + Guid.NewGuid().ToString("N") + ".json");
+                    var psi = new ProcessStartInfo("dotnet", "\"" + dll + "\" --state \"" + state + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
                     process = Process.Start(psi);
                     var writer = TextWriter.Synchronized(new StreamWriter(log) { AutoFlush = true });
                     process.OutputDataReceived += (_, e) => { if (e.Data != null) writer.WriteLine(e.Data); };
@@ -51,6 +51,18 @@ namespace SafeChat.Tests.Server
         static void Stop()
         {
             if (process != null && !process.HasExited) process.Kill(true);
+            if (state != null) File.Delete(state);
+        }
+
+        /// <summary>The checkout (the folder of SafeChat.sln).</summary>
+        public static string Root
+        {
+            get
+            {
+                var root = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(root.FullName, "SafeChat.sln"))) root = root.Parent;
+                return root.FullName;
+            }
         }
 
         static bool Listening()
