@@ -83,7 +83,11 @@ namespace Android.Views
         public virtual string StandInText => null;
         public virtual bool? StandInChecked => null;
         public virtual IEnumerable<View> StandInChildren => Enumerable.Empty<View>();
-        public virtual void StandInTap() => PerformClick();
+        public virtual void StandInTap()
+        {
+            // As on Android, a touch on a view without a click listener reaches the nearest clickable ancestor.
+            for (View v = this; v != null && !v.PerformClick(); v = v.Parent) { }
+        }
         public virtual void StandInType(string text) => throw new InvalidOperationException(StandInName + " takes no text");
         public virtual void StandInCheck(bool on) => throw new InvalidOperationException(StandInName + " has no checked state");
     }
