@@ -114,9 +114,7 @@ namespace SafeChat.Droid.Activities
 
         public override void OnBackPressed()
         {
-            // The base call may already finish the activity before Dismiss runs, so the
-            // save-or-discard prompt can appear against a closing screen.
-            base.OnBackPressed();
+            // Dismiss finishes the activity itself, after the save-or-discard prompt if a photo is pending.
             Dismiss();
         }
 
