@@ -174,7 +174,8 @@ public class Api
     FileSASUriDTO SasDto(DocRec d, SharedAccessBlobPermissions permissions) => new FileSASUriDTO
     {
         DocumentVersionID = d.VersionId, FileSasUri = blobs.SasUri(d, permissions), Container = Blobs.Container(d.Tenant),
-        SELNERIODocPath = d.BlobPath, AesKey = d.Key, AesIV = d.IV
+        // a download gets the document's folder, an upload the blob path with the file name
+        SELNERIODocPath = permissions == SharedAccessBlobPermissions.Read ? d.BlobPath.Substring(0, d.BlobPath.LastIndexOf('/')) : d.BlobPath, AesKey = d.Key, AesIV = d.IV
     };
 
     CaseRec MyCase(Caller c, string caseId) =>

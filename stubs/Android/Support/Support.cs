@@ -149,6 +149,8 @@ namespace Android.Support.V7.Widget
         public void SetAdapter(Adapter adapter)
         {
             this.adapter?.Attached.Remove(this);
+            // A new adapter's rows are its own: no holder of the old one is reused.
+            if (adapter != this.adapter) holders.Clear();
             this.adapter = adapter;
             adapter?.Attached.Add(this);
             Rebind();
