@@ -25,7 +25,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task InsertChatUsersAsync(List<ChatUser> chatUsers)
         {
-            return AppDatabase.Connection.InsertAllAsync(chatUsers, false);
+            return AppDatabase.Connection.InsertAllAsync(chatUsers, "OR REPLACE", false);
         }
 
         public Task UpdateChatUserAsync(ChatUser chatUser)

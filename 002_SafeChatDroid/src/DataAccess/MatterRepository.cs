@@ -10,7 +10,8 @@ namespace SafeChat.Droid.DataAccess
     /// <summary>
     /// Matters on the app database's shared connection, which the repository does not own.
     /// Batches (here and in the other repositories) run without a savepoint transaction, since the
-    /// managers write from several threads at once on that one connection.
+    /// managers write from several threads at once on that one connection; a case or user that a concurrent
+    /// sync inserted first is replaced rather than refused.
     /// </summary>
     public class MatterRepository : IMatterRepository
     {
@@ -31,7 +32,7 @@ namespace SafeChat.Droid.DataAccess
 
         public Task InsertMattersAsync(List<Matter> matters)
         {
-            return AppDatabase.Connection.InsertAllAsync(matters, false);
+            return AppDatabase.Connection.InsertAllAsync(matters, "OR REPLACE", false);
         }
 
         public Task UpdateMatterAsync(Matter matter)

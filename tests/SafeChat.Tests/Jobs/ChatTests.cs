@@ -112,7 +112,7 @@ namespace SafeChat.Tests.Jobs
             var sent = await OnServerAsync(text);
             Assert.Equal("client-2", (string)sent["SenderId"]);
             Assert.Equal("handler-1", (string)sent["ToUserId"]);
-            Assert.True(Until(() => !Messages.GetMessageFromSourceIdAsync((string)sent["SourceId"]).Result.MessagePending));
+            Assert.True(Until(() => Messages.GetMessageFromSourceIdAsync((string)sent["SourceId"]).Result?.MessagePending == false)); Phone.WaitIdle();
             return (string)sent["SourceId"];
         }
 
@@ -215,7 +215,7 @@ namespace SafeChat.Tests.Jobs
             BaseActivity.lastActiveTime = DateTime.Now.Ticks;
             Device.Boot(typeof(SafeChat.Droid.App).Assembly, Phone.DataDir);
             var sent = await OnServerAsync("Written on the train" + Run);
-            Assert.True(Until(() => !Messages.GetMessageFromSourceIdAsync((string)sent["SourceId"]).Result.MessagePending));
+            Assert.True(Until(() => Messages.GetMessageFromSourceIdAsync((string)sent["SourceId"]).Result?.MessagePending == false)); Phone.WaitIdle();
         }
 
         [Fact]
