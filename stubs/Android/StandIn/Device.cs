@@ -108,9 +108,17 @@ namespace Android.StandIn
             while (DateTime.UtcNow < end)
             {
                 var now = DateTime.UtcNow;
-                if (!looper.Busy && looper.PendingOperations <= 0 && now - looper.LastActivity >= quiet && looper.NextDue > now + quiet) return;
+                if (!looper.Busy && now - looper.LastActivity >= quiet && looper.NextDue > now + quiet
+                    && (looper.PendingOperations <= 0 || AwaitingPress())) return;
                 Thread.Sleep(20);
             }
+        }
+
+        // A dialog with buttons is up: the code awaiting its answer waits for the user, not for the device.
+        static bool AwaitingPress()
+        {
+            try { return (ActivityManager.Top?.Activity.Dialogs ?? new List<Dialog>()).Concat(ActivityManager.LooseDialogs).ToArray().Any(d => d.IsShowing && d.StandInButtons.Any()); }
+            catch (Exception) { return false; } // the UI thread changed the lists meanwhile: look again next time
         }
 
         /// <summary>Runs the device for that long (timers, network replies, delayed messages).</summary>
@@ -345,7 +353,7 @@ namespace Android.StandIn
             var text = v.StandInText;
             var check = v.StandInChecked;
             var row = v.Parent is Android.Support.V7.Widget.RecyclerView list ? "#" + list.StandInChildren.ToList().IndexOf(v) : null;
-            var drawable = v.StandInBackground != null && v.StandInBackground.StartsWith("@") ? v.StandInBackground : null;
+            var drawable = v.StandInBackground; // "@drawable/NAME" or a colour the app set, "#RRGGBB"
             bool shown = v.StandInName != null || row != null || !string.IsNullOrEmpty(text) || check != null;
             if (shown)
             {
