@@ -183,15 +183,11 @@ namespace SafeChat.Droid.Fragments
         {
             if(!loadingMessages)
             {
-                // Pages are fixed at pageSize, so the remainder says whether the last page came
-                // back full. With 50 loaded the offset is 0 and the next page is requested; with
-                // 73 loaded the offset is 23 and the same page number is asked for again with that
-                // offset.
+                // Page and offset together skip exactly what is shown: with 50 loaded page 2 is
+                // asked for with offset 0; with 73 loaded, or 52 after two live messages, the
+                // page after the full ones with offset 23 or 2.
                 pageOffset = messages.Count() % pageSize;
-                if(pageOffset == 0)
-                {
-                    page++;
-                }
+                page = messages.Count() / pageSize + 1;
 
                 if(string.IsNullOrEmpty(messageSearch.Query))
                 {

@@ -175,6 +175,9 @@ namespace SafeChat.Tests.Jobs
         public async Task PullingAddsOlderPagesByPageAndOffsetUntilNoMore()
         {
             Open("Employment contract review");
+            // a live message first, so the shown count is no whole number of pages
+            await SignedInApp.HandlerPostAsync("handler-1", "M-2001", "Arrived before the pull" + Run);
+            Assert.True(Phone.WaitFor("Arrived before the pull" + Run, 10), Phone.Screen());
             var server = await ServerTextsAsync();
             var toasts = NoMore();
             for (int pulls = 0; pulls < 5 && NoMore() == toasts; pulls++)
