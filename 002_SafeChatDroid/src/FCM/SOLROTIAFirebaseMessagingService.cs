@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Support.V4.App;
+using Firebase.Iid;
 using Firebase.Messaging;
 using SOLROTIA.Core.IoC;
 using SafeChat.Core.Configurations;
@@ -56,8 +57,9 @@ namespace SafeChat.Droid.FCM
         }
 
         /// <summary>
-        /// On sign-out: the device's registrations are removed from the hub (off the UI thread, as
-        /// it goes over the network) and the token is forgotten.
+        /// On sign-out: the device's registrations are removed from the hub and the instance id is
+        /// deleted (off the UI thread, as both go over the network), so Firebase issues a new token
+        /// that OnNewToken registers again; the app's copy of the token is forgotten.
         /// </summary>
         public static void Delete()
         {
@@ -77,6 +79,7 @@ namespace SafeChat.Droid.FCM
                 try
                 {
                     hub.UnregisterAll(token);
+                    FirebaseInstanceId.Instance.DeleteInstanceId();
                 }
                 catch (Exception e)
                 {

@@ -1,8 +1,9 @@
 // Stands in for Google Play services (Android.Gms.Common), Firebase Cloud Messaging
-// (Firebase.Messaging) and the Azure Notification Hub Android client (WindowsAzure.Messaging) on the
-// stand-in device: the device has Play services; it delivers its FCM token and `push` messages to the
-// app's FirebaseMessagingService; the hub keeps its registrations in the device's data folder, and a
-// push reaches the device only while a registration holds the device's token.
+// (Firebase.Messaging, Firebase.Iid) and the Azure Notification Hub Android client (WindowsAzure.Messaging)
+// on the stand-in device: the device has Play services; it delivers its FCM token and `push` messages to
+// the app's FirebaseMessagingService, and a new token once the app deletes its instance id; the hub keeps
+// its registrations in the device's data folder, and a push reaches the device only while a registration
+// holds the device's token.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,37 +15,18 @@ namespace Android.Gms.Common
     public static class ConnectionResult
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
-        public const int ServiceVersionUpdateRequired = 2;
-        public const int ServiceDisabled = 3;
-        public const int ServiceInvalid = 9;
     }
 
+    /// <summary>The stand-in device always has Play services, so it reports no error code.</summary>
     public class GoogleApiAvailability : Java.Lang.Object
     {
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
-        /// <summary>State of Play services on the device (tests may take them away).</summary>
-        public static int DeviceState { get; set; } = ConnectionResult.Success;
+        public int IsGooglePlayServicesAvailable(Android.Content.Context context) => ConnectionResult.Success;
 
-        public int IsGooglePlayServicesAvailable(Android.Content.Context context) => DeviceState;
+        public bool IsUserResolvableError(int errorCode) => false;
 
-        public bool IsUserResolvableError(int errorCode) =>
-            errorCode == ConnectionResult.ServiceMissing || errorCode == ConnectionResult.ServiceVersionUpdateRequired
-            || errorCode == ConnectionResult.ServiceDisabled || errorCode == ConnectionResult.ServiceInvalid;
-
-        public string GetErrorString(int errorCode)
-        {
-            switch (errorCode)
-            {
-                case ConnectionResult.Success: return "SUCCESS";
-                case ConnectionResult.ServiceMissing: return "SERVICE_MISSING";
-                case ConnectionResult.ServiceVersionUpdateRequired: return "SERVICE_VERSION_UPDATE_REQUIRED";
-                case ConnectionResult.ServiceDisabled: return "SERVICE_DISABLED";
-                case ConnectionResult.ServiceInvalid: return "SERVICE_INVALID";
-                default: return "UNKNOWN_ERROR_CODE(" + errorCode + ")";
-            }
-        }
+        public string GetErrorString(int errorCode) => "UNKNOWN_ERROR_CODE(" + errorCode + ")";
     }
 }
 
@@ -84,6 +66,17 @@ namespace Firebase.Messaging
     }
 }
 
+namespace Firebase.Iid
+{
+    public class FirebaseInstanceId : Java.Lang.Object
+    {
+        public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+
+        /// <summary>Drops the install's token; as with auto-init on, a new one is issued to the app's service.</summary>
+        public void DeleteInstanceId() => Android.StandIn.Device.Current.NewFcmToken();
+    }
+}
+
 namespace WindowsAzure.Messaging
 {
     public class Registration : Java.Lang.Object
@@ -111,8 +104,6 @@ namespace WindowsAzure.Messaging
         {
             public string RegistrationId { get; set; }
             public string PNSHandle { get; set; }
-            public string NotificationHubPath { get; set; }
-            public List<string> Tags { get; set; }
         }
 
         class HubState
@@ -137,25 +128,25 @@ namespace WindowsAzure.Messaging
         }
 
         /// <summary>Registers the handle (replacing this client's earlier native registration).</summary>
-        public Registration Register(string pnsHandle, params string[] tags)
+        public Registration Register(string pnsHandle)
         {
             if (string.IsNullOrEmpty(pnsHandle)) throw new ArgumentException("pnsHandle");
             return WithState(s =>
             {
                 if (s.LocalRegistrationIds.TryGetValue(path, out var old))
                     s.Registrations.RemoveAll(r => r.RegistrationId == old);
-                var entry = new Entry { RegistrationId = Guid.NewGuid().ToString("N"), PNSHandle = pnsHandle, NotificationHubPath = path, Tags = (tags ?? new string[0]).ToList() };
+                var entry = new Entry { RegistrationId = Guid.NewGuid().ToString("N"), PNSHandle = pnsHandle };
                 s.Registrations.Add(entry);
                 s.LocalRegistrationIds[path] = entry.RegistrationId;
                 return new Registration { RegistrationId = entry.RegistrationId, PNSHandle = pnsHandle };
             });
         }
 
-        /// <summary>Deletes every registration of the handle in this hub.</summary>
+        /// <summary>Deletes every registration of the handle.</summary>
         public void UnregisterAll(string pnsHandle) => WithState(s =>
         {
             s.LocalRegistrationIds.Remove(path);
-            return s.Registrations.RemoveAll(r => r.NotificationHubPath == path && r.PNSHandle == pnsHandle);
+            return s.Registrations.RemoveAll(r => r.PNSHandle == pnsHandle);
         });
 
         /// <summary>For the device: whether a push sent through the hubs reaches this handle.</summary>

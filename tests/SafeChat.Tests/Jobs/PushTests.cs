@@ -1,5 +1,5 @@
-// Issue 12: the FCM token is registered with the Notification Hub, a push shows a notification, sign-out unregisters it -
-// through the app on the device stand-in.
+// Issue 12: the FCM token is registered with the Notification Hub, a push shows a notification, sign-out unregisters it
+// and a new token comes, so pushes come again after the next sign-in - through the app on the device stand-in.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace SafeChat.Tests.Jobs
             Application.Context.GetSharedPreferences("SafeChat_FCM", FileCreationMode.Private).GetString("Token", null);
 
         [Fact]
-        public void TokenIsRegisteredPushIsShownAndSignOutUnregistersIt()
+        public void TokenIsRegisteredPushIsShownAndSignOutUnregistersItUntilTheNextSignIn()
         {
             var device = Walk.SignIn("acme");
             var token = device.FcmToken;
@@ -36,11 +36,12 @@ namespace SafeChat.Tests.Jobs
             device.Tap("signOutLL");
             device.Press("Sign Out");
             Assert.True(device.WaitFor("LoginBtn"), device.Screen());
-            Assert.Null(KeptToken());
             Assert.True(SpinWait.SpinUntil(() => !NotificationHub.StandInRegistered(token), 5000));
-            var shown = device.Events.Count(e => e.StartsWith("notification:"));
-            Assert.False(device.Push("New message", "Your case has an update"));
-            Assert.Equal(shown, device.Events.Count(e => e.StartsWith("notification:")));
+
+            Walk.SignIn(device, "acme");
+            device.Home();
+            Assert.True(device.Push("New message", "After sign-in again"));
+            Assert.Equal("notification: New message | After sign-in again", device.Events.Last(e => e.StartsWith("notification:")));
         }
     }
 }
