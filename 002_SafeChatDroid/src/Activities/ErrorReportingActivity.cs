@@ -10,6 +10,7 @@ using Plugin.Messaging;
 using SafeChat.Core.Configurations;
 using SafeChat.Core.Contracts.Platforms;
 using SafeChat.Core.DTO;
+using SafeChat.Droid.Impl;
 using SafeChat.Droid.Services;
 using SafeChat.Services;
 
@@ -66,6 +67,13 @@ namespace SafeChat.Droid.Activities
             emailBodyWV = FindViewById<Android.Webkit.WebView>(Resource.Id.emailBodyWV);
 
             emailError();
+            ErrorReportingView.Attach(this);
+        }
+
+        public override void OnBackPressed()
+        {
+            OnErrorReported?.Invoke(this, ErrorReportingViewAction.Canceled);
+            base.OnBackPressed();
         }
         #region Helpers
         private void emailError()
@@ -195,6 +203,7 @@ namespace SafeChat.Droid.Activities
         private void emailSent()
         {
             Toast.MakeText(this, "Thanks for reporting.", ToastLength.Long).Show();
+            OnErrorReported?.Invoke(this, ErrorReportingViewAction.Sent);
             Finish();
         }
         #endregion

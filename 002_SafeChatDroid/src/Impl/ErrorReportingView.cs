@@ -8,10 +8,20 @@ using SafeChat.Droid.Activities;
 namespace SafeChat.Droid.Impl
 {
     /// <summary>
-    /// Opens ErrorReportingActivity with the error, where the user writes and sends the report mail.
+    /// Opens ErrorReportingActivity with the error, where the user writes and sends the report mail;
+    /// the activity's OnErrorReported (sent, or left without sending) completes the given source.
     /// </summary>
     public class ErrorReportingView : IErrorReportingView
     {
+        static TaskCompletionSource<ErrorReportingViewAction> pending;
+
+        /// <summary>ErrorReportingActivity hands itself on when it is created.</summary>
+        internal static void Attach(ErrorReportingActivity activity)
+        {
+            var tcs = pending;
+            activity.OnErrorReported += (sender, action) => tcs?.TrySetResult(action);
+        }
+
         public Task<ErrorReportingViewAction> ReportError(ErrorViewModel errorVM, TaskCompletionSource<ErrorReportingViewAction> tcs)
         {
             Context context = ((App)Application.Context).getCurrentActivity() ?? Application.Context;
@@ -23,9 +33,8 @@ namespace SafeChat.Droid.Impl
             {
                 intent.AddFlags(ActivityFlags.NewTask);
             }
+            pending = tcs;
             context.StartActivity(intent);
-
-            tcs.TrySetResult(ErrorReportingViewAction.Sent);
             return tcs.Task;
         }
     }

@@ -1,11 +1,14 @@
 // Issue 10: error alerts (ErrorHandler, ErrorView) and the e-mail error report (ErrorReportingActivity) - through
-// the app on the device stand-in; the report's empty-field rules and errors shown one at a time.
+// the app on the device stand-in; how the report ends, its empty-field rules and errors shown one at a time.
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using SOLROTIA.Core.IoC;
 using SafeChat.Core.Contracts.Common;
+using SafeChat.Core.Contracts.Platforms;
 using SafeChat.Core.DTO;
+using SafeChat.Droid.Activities;
 using SafeChat.Droid.Services;
 using SafeChat.Tests.Server;
 using Xunit;
@@ -63,14 +66,33 @@ namespace SafeChat.Tests.Jobs
             Assert.Contains("Error Summary: The Internet Connection Appears to be Offline.", screen);
             Assert.Contains("Service Address; http://localhost:5080/", screen);
             Assert.Contains("Tenant: P_acme", screen);
+            var ended = ErrorReportingViewAction.Canceled;
+            device.Run(() => ((ErrorReportingActivity)device.TopActivity).OnErrorReported += (s, action) => ended = action);
+            ShowError("Next error");
+            device.Wait(1);
+            Assert.DoesNotContain("Next error", device.Screen()); // the handler waits until the report ends
 
             device.Type("toEmailET", "support@example.com");
             device.Tap("emailBtn");
+            Assert.Equal(ErrorReportingViewAction.Sent, ended);
             var mail = device.Events.Last(e => e.StartsWith("mail:"));
             Assert.StartsWith("mail: to: support@example.com | subject: SafeChat Error Report - P_acme | Please tell us what you were doing.", mail);
             Assert.Contains("Error Summary: The Internet Connection Appears to be Offline.", mail);
             Assert.Contains("toast: Thanks for reporting.", device.Events);
             Assert.StartsWith("== SplashActivity ==", device.Screen());
+            Assert.True(device.WaitFor("Next error"), device.Screen());
+        }
+
+        [Fact]
+        public void ReportLeftWithBackEndsCanceled()
+        {
+            var report = new TaskCompletionSource<ErrorReportingViewAction>();
+            DependencyManager.Resolve<IErrorReportingView>().ReportError(new ErrorViewModel { Summary = "Failed" }, report);
+            Assert.True(device.WaitFor("== ErrorReportingActivity =="), device.Screen());
+            Assert.False(report.Task.IsCompleted);
+            device.Back();
+            Assert.True(report.Task.Wait(5000));
+            Assert.Equal(ErrorReportingViewAction.Canceled, report.Task.Result);
         }
 
         [Theory]
