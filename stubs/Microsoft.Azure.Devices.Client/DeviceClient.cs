@@ -22,7 +22,7 @@ using System.Threading.Tasks;
 
 namespace Microsoft.Azure.Devices.Client
 {
-    public enum TransportType { Amqp = 0, Http1 = 1, Amqp_WebSocket_Only = 2, Amqp_Tcp_Only = 3, Mqtt = 4, Mqtt_WebSocket_Only = 5, Mqtt_Tcp_Only = 6 }
+    public enum TransportType { Http1 = 1 }
 
     public enum ConnectionStatus { Disconnected, Connected, Disconnected_Retrying, Disabled }
 
@@ -38,14 +38,11 @@ namespace Microsoft.Azure.Devices.Client
     {
         readonly byte[] body;
 
-        public Message() : this(new byte[0]) { }
-
         public Message(byte[] byteArray)
         {
             body = byteArray ?? throw new ArgumentNullException(nameof(byteArray));
         }
 
-        public string MessageId { get; set; }
         public string LockToken { get; internal set; }
 
         public byte[] GetBytes() => (byte[])body.Clone();
@@ -119,7 +116,6 @@ namespace Microsoft.Azure.Devices.Client
             var request = NewRequest(HttpMethod.Post, "/messages/events");
             request.Content = new ByteArrayContent(message.GetBytes());
             request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
-            if (message.MessageId != null) request.Headers.Add("iothub-messageid", message.MessageId);
             using (var response = await SendAsync(request).ConfigureAwait(false))
             {
             }
@@ -150,22 +146,14 @@ namespace Microsoft.Azure.Devices.Client
             {
                 if (response.StatusCode == HttpStatusCode.NoContent) return null;
                 var body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                var message = new Message(body) { LockToken = response.Headers.ETag?.Tag.Trim('"') };
-                if (response.Headers.TryGetValues("iothub-messageid", out var ids)) message.MessageId = ids.FirstOrDefault();
-                return message;
+                return new Message(body) { LockToken = response.Headers.ETag?.Tag.Trim('"') };
             }
         }
 
         public async Task CompleteAsync(Message message)
         {
-            if (message == null) throw new ArgumentNullException(nameof(message));
-            await CompleteAsync(message.LockToken).ConfigureAwait(false);
-        }
-
-        public async Task CompleteAsync(string lockToken)
-        {
-            if (string.IsNullOrEmpty(lockToken)) throw new ArgumentException("The message has no lock token.", nameof(lockToken));
-            using (await SendAsync(NewRequest(HttpMethod.Delete, "/messages/deviceBound/" + Uri.EscapeDataString(lockToken))).ConfigureAwait(false))
+            if (string.IsNullOrEmpty(message?.LockToken)) throw new ArgumentException("The message has no lock token.", nameof(message));
+            using (await SendAsync(NewRequest(HttpMethod.Delete, "/messages/deviceBound/" + Uri.EscapeDataString(message.LockToken))).ConfigureAwait(false))
             {
             }
         }
@@ -211,13 +199,13 @@ namespace Microsoft.Azure.Devices.Client
             {
                 response.Dispose();
                 SetStatus(ConnectionStatus.Disconnected, ConnectionStatusChangeReason.Bad_Credential);
-                throw new UnauthorizedException("The hub refused the device's credentials.");
+                throw new IotHubException("The hub refused the device's credentials.");
             }
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 response.Dispose();
                 SetStatus(ConnectionStatus.Disconnected, ConnectionStatusChangeReason.Device_Disabled);
-                throw new DeviceNotFoundException(deviceId);
+                throw new IotHubException("Device " + deviceId + " is not registered with the hub.");
             }
             if (!response.IsSuccessStatusCode)
             {
@@ -240,15 +228,5 @@ namespace Microsoft.Azure.Devices.Client
     public class IotHubException : Exception
     {
         public IotHubException(string message) : base(message) { }
-    }
-
-    public class UnauthorizedException : IotHubException
-    {
-        public UnauthorizedException(string message) : base(message) { }
-    }
-
-    public class DeviceNotFoundException : IotHubException
-    {
-        public DeviceNotFoundException(string deviceId) : base("Device " + deviceId + " is not registered with the hub.") { }
     }
 }

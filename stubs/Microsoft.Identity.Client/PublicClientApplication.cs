@@ -20,19 +20,12 @@ namespace Microsoft.Identity.Client
     public static class MsalError
     {
         public const string AuthenticationCanceled = "authentication_canceled";
-        public const string UserNullError = "user_null";
-        public const string NoTokensFoundError = "no_tokens_found";
     }
 
     public class MsalException : Exception
     {
         public MsalException(string errorCode, string message) : base(message) { ErrorCode = errorCode; }
         public string ErrorCode { get; }
-    }
-
-    public class MsalUiRequiredException : MsalException
-    {
-        public MsalUiRequiredException(string errorCode, string message) : base(errorCode, message) { }
     }
 
     public class AccountId
@@ -48,7 +41,6 @@ namespace Microsoft.Identity.Client
 
     public interface IAccount
     {
-        string Username { get; }
         string Environment { get; }
         AccountId HomeAccountId { get; }
     }
@@ -59,7 +51,6 @@ namespace Microsoft.Identity.Client
         public string IdToken { get; internal set; }
         public DateTimeOffset ExpiresOn { get; internal set; }
         public IAccount Account { get; internal set; }
-        public IEnumerable<string> Scopes { get; internal set; }
     }
 
     public interface IPublicClientApplication
@@ -94,12 +85,11 @@ namespace Microsoft.Identity.Client
     public class AcquireTokenInteractiveParameterBuilder
     {
         readonly PublicClientApplication app;
-        readonly IEnumerable<string> scopes;
         string authority;
 
-        internal AcquireTokenInteractiveParameterBuilder(PublicClientApplication app, IEnumerable<string> scopes, string authority)
+        internal AcquireTokenInteractiveParameterBuilder(PublicClientApplication app, string authority)
         {
-            this.app = app; this.scopes = scopes; this.authority = authority;
+            this.app = app; this.authority = authority;
         }
         /// <summary>There is no browser, embedded or not, in the stand-in.</summary>
         public AcquireTokenInteractiveParameterBuilder WithUseEmbeddedWebView(bool useEmbeddedWebView) => this;
@@ -108,20 +98,19 @@ namespace Microsoft.Identity.Client
         /// <summary>No page is shown, so there is nothing to prompt.</summary>
         public AcquireTokenInteractiveParameterBuilder WithPrompt(Prompt prompt) => this;
         public AcquireTokenInteractiveParameterBuilder WithB2CAuthority(string authorityUri) { authority = authorityUri; return this; }
-        public Task<AuthenticationResult> ExecuteAsync() => Task.Run(() => app.SignIn(authority, scopes));
+        public Task<AuthenticationResult> ExecuteAsync() => Task.Run(() => app.SignIn(authority));
     }
 
     public class AcquireTokenSilentParameterBuilder
     {
         readonly PublicClientApplication app;
-        readonly IEnumerable<string> scopes;
         readonly IAccount account;
 
-        internal AcquireTokenSilentParameterBuilder(PublicClientApplication app, IEnumerable<string> scopes, IAccount account)
+        internal AcquireTokenSilentParameterBuilder(PublicClientApplication app, IAccount account)
         {
-            this.app = app; this.scopes = scopes; this.account = account;
+            this.app = app; this.account = account;
         }
-        public Task<AuthenticationResult> ExecuteAsync() => Task.Run(() => app.Renew(account, scopes));
+        public Task<AuthenticationResult> ExecuteAsync() => Task.Run(() => app.Renew(account));
     }
 
     class Account : IAccount
@@ -182,9 +171,9 @@ namespace Microsoft.Identity.Client
             return Task.CompletedTask;
         }
 
-        public AcquireTokenInteractiveParameterBuilder AcquireTokenInteractive(IEnumerable<string> scopes) => new AcquireTokenInteractiveParameterBuilder(this, scopes, authority);
+        public AcquireTokenInteractiveParameterBuilder AcquireTokenInteractive(IEnumerable<string> scopes) => new AcquireTokenInteractiveParameterBuilder(this, authority);
 
-        public AcquireTokenSilentParameterBuilder AcquireTokenSilent(IEnumerable<string> scopes, IAccount account) => new AcquireTokenSilentParameterBuilder(this, scopes, account);
+        public AcquireTokenSilentParameterBuilder AcquireTokenSilent(IEnumerable<string> scopes, IAccount account) => new AcquireTokenSilentParameterBuilder(this, account);
 
         /// <summary>
         /// Authorities look like "https://host/tfp/{tenant}/{policy}": the last two path segments
@@ -196,7 +185,7 @@ namespace Microsoft.Identity.Client
             return (parts[parts.Length - 2], parts[parts.Length - 1]);
         }
 
-        internal AuthenticationResult SignIn(string authorityUri, IEnumerable<string> scopes)
+        internal AuthenticationResult SignIn(string authorityUri)
         {
             var (tenant, policy) = Parse(authorityUri);
             if (System.Environment.GetEnvironmentVariable("SAFECHAT_B2C_FORGOT_PASSWORD") == "1" && policy == Parse(authority).policy)
@@ -220,21 +209,19 @@ namespace Microsoft.Identity.Client
                 Accounts.Add(account);
                 Store();
             }
-            return Issue(account, policy, scopes);
+            return Issue(account, policy);
         }
 
-        internal AuthenticationResult Renew(IAccount account, IEnumerable<string> scopes)
+        internal AuthenticationResult Renew(IAccount account)
         {
-            if (account == null)
-                throw new MsalUiRequiredException(MsalError.UserNullError, "No account was passed to the silent call.");
             Account known;
-            lock (gate) known = Accounts.FirstOrDefault(a => a.Identifier == account.HomeAccountId.Identifier);
+            lock (gate) known = Accounts.FirstOrDefault(a => a.Identifier == account?.HomeAccountId.Identifier);
             if (known == null)
-                throw new MsalUiRequiredException(MsalError.NoTokensFoundError, "The account is not in the cache.");
-            return Issue(known, known.ObjectId.Substring(known.Oid.Length + 1), scopes);
+                throw new MsalException("no_tokens_found", "The account is not in the cache.");
+            return Issue(known, known.ObjectId.Substring(known.Oid.Length + 1));
         }
 
-        AuthenticationResult Issue(Account account, string policy, IEnumerable<string> scopes)
+        AuthenticationResult Issue(Account account, string policy)
         {
             var expiresOn = DateTimeOffset.UtcNow.AddHours(1);
             var claims = new JObject
@@ -247,7 +234,7 @@ namespace Microsoft.Identity.Client
                 ["exp"] = expiresOn.ToUnixTimeSeconds(),
             };
             var jwt = Encode("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Encode(claims.ToString(Formatting.None)) + ".";
-            return new AuthenticationResult { AccessToken = jwt, IdToken = jwt, ExpiresOn = expiresOn, Account = account, Scopes = scopes };
+            return new AuthenticationResult { AccessToken = jwt, IdToken = jwt, ExpiresOn = expiresOn, Account = account };
         }
 
         static string Encode(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');

@@ -141,7 +141,4 @@ public class Store
     {
         if (StatePath != null) File.WriteAllText(StatePath, JsonConvert.SerializeObject(new State { Sessions = Sessions, Devices = Devices }));
     }
-
-    public CaseRec FindCase(string tenant, string caseId) =>
-        Tenants.TryGetValue(tenant, out var t) ? t.Cases.FirstOrDefault(c => c.Id == caseId) : null;
 }

@@ -9,7 +9,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Net;
 using Android.Net.Http;
-using Java.Net;
 using System.IO;
 using SafeChat.Services;
 using SafeChat.Droid.Services;

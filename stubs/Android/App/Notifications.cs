@@ -6,18 +6,13 @@ using Android.StandIn;
 
 namespace Android.App
 {
-    public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
+    public enum NotificationImportance { Default = 3 }
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance)
-        {
-            Id = id; Name = name; Importance = importance;
-        }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 
         public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
         public string Description { get; set; }
     }
 

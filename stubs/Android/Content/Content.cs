@@ -126,7 +126,6 @@ namespace Android.Content
         bool Contains(string key);
         string GetString(string key, string defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         bool GetBoolean(string key, bool defValue);
         ISharedPreferencesEditor Edit();
     }
@@ -135,7 +134,6 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor Remove(string key);
         ISharedPreferencesEditor Clear();
@@ -172,7 +170,6 @@ namespace Android.Content
                 {
                     case "string": values[key] = e.Value; break;
                     case "int": values[key] = int.Parse(value); break;
-                    case "long": values[key] = long.Parse(value); break;
                     case "boolean": values[key] = bool.Parse(value); break;
                 }
             }
@@ -186,7 +183,6 @@ namespace Android.Content
         public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
         public string GetString(string key, string defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
@@ -197,7 +193,7 @@ namespace Android.Content
             {
                 root = new XElement("map", values.OrderBy(p => p.Key).Select(p =>
                     p.Value is string s ? new XElement("string", new XAttribute("name", p.Key), s)
-                    : new XElement(p.Value is int ? "int" : p.Value is long ? "long" : "boolean",
+                    : new XElement(p.Value is int ? "int" : "boolean",
                         new XAttribute("name", p.Key), new XAttribute("value", p.Value is bool b ? (b ? "true" : "false") : p.Value.ToString()))));
             }
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -219,7 +215,6 @@ namespace Android.Content
 
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
             public ISharedPreferencesEditor Remove(string key) => Put(key, null);
             public ISharedPreferencesEditor Clear() { changes.Insert(0, d => d.Clear()); return this; }

@@ -1,4 +1,4 @@
-// Stands in for the Java.Lang, Java.IO and Java.Net bindings of Mono.Android: the Java object base
+// Stands in for the Java.Lang and Java.IO bindings of Mono.Android: the Java object base
 // class and java.io.File over the device's file system.
 using System;
 using System.IO;
@@ -64,14 +64,5 @@ namespace Java.IO
         }
 
         public override string ToString() => AbsolutePath;
-    }
-}
-
-namespace Java.Net
-{
-    /// <summary>java.net.URLDecoder (DocViewerActivity imports Java.Net).</summary>
-    public static class URLDecoder
-    {
-        public static string Decode(string s, string enc) => Uri.UnescapeDataString((s ?? "").Replace('+', ' '));
     }
 }

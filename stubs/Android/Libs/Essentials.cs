@@ -32,7 +32,6 @@ namespace Xamarin.Essentials
     public static class ExperimentalFeatures
     {
         public const string EmailAttachments = "EmailAttachments_Experimental";
-        public const string ShareFileRequest = "ShareFileRequest_Experimental";
         public const string OpenFileRequest = "OpenFileRequest_Experimental";
 
         static readonly HashSet<string> enabled = new HashSet<string>();
