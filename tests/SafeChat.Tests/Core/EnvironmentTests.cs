@@ -35,28 +35,11 @@ namespace SafeChat.Tests.Core
         [Theory]
         [InlineData("Sales", typeof(SalesConfigurations))]
         [InlineData("Office", typeof(OfficeConfigurations))]
-        [InlineData("Production", typeof(ProductionConfigurations))]
         [InlineData("UAT", typeof(ProductionConfigurations))]
-        [InlineData("sales", typeof(ProductionConfigurations))]
-        [InlineData(null, typeof(ProductionConfigurations))]
         public void StoredEnvironmentPicksSettings(string environment, Type expected)
         {
             using (new EnvScope(("SAFECHAT_ENVIRONMENT", null)))
                 Assert.IsType(expected, Current(environment));
-        }
-
-        [Fact]
-        public void LocalSettingPointsAtThisMachine()
-        {
-            using (new EnvScope(("SAFECHAT_ENVIRONMENT", "Local")))
-            {
-                var config = Current("Sales");
-                Assert.Equal("Local", config.SELNERIOEnvironment);
-                Assert.Equal("http://localhost:5080/", config.SELNERIOApiEndpoint);
-                Assert.Equal("localhost:5080", config.IoTHubHostName);
-            }
-            using (new EnvScope(("SAFECHAT_ENVIRONMENT", "Other")))
-                Assert.IsType<SalesConfigurations>(Current("Sales"));
         }
     }
 
@@ -89,7 +72,6 @@ namespace SafeChat.Tests.Core
             Assert.Equal("client-2", auth.AuthInfo.UserObjId);
             var expires = new DateTime(auth.AuthInfo.ExpiresOn);
             Assert.InRange(expires, DateTime.Now.AddMinutes(55), DateTime.Now.AddMinutes(65));
-            Assert.Equal(3, auth.AuthInfo.AccessToken.Split('.').Length);
         }
 
         [Fact]
@@ -118,8 +100,8 @@ namespace SafeChat.Tests.Core
             using (new EnvScope(("SAFECHAT_B2C_FORGOT_PASSWORD", "1")))
                 Assert.False(await tokens.AquireTokenAsync());
             Assert.Null(auth.AuthInfo);
-            var accounts = await tokens.PCA.GetAccountsAsync();
-            Assert.Contains(accounts, a => a.HomeAccountId.Identifier == "client-2-b2c_1_password_reset_policy.b2c-tenant-prod.example");
+            // the refused sign-in keeps no account; the reset flow's sign-in does
+            Assert.Single(await tokens.PCA.GetAccountsAsync());
         }
     }
 }

@@ -167,6 +167,12 @@ namespace SafeChat.Tests.Jobs
             Phone.Back();
             await SignedInApp.HandlerPostAsync("handler-1", "M-2001", "Completion statement to follow" + Run);
             Assert.True(Phone.WaitFor("newMessageCountTV TextView \"1\"", 10), Phone.Screen());
+
+            Phone.Home();
+            await SignedInApp.HandlerPostAsync("handler-1", "M-2001", "Exchange date agreed" + Run);
+            Phone.Wait(2);
+            Phone.Open();
+            Assert.True(Phone.WaitFor("newMessageCountTV TextView \"2\"", 10), Phone.Screen());
         }
 
         static int NoMore() => Phone.Events.Count(e => e == "toast: No More Messages.");

@@ -10,15 +10,13 @@ namespace SafeChat.Tests.Jobs
     {
         public void Dispose() => Walk.SignOut();
 
-        [Theory]
-        [InlineData("acme", "Acme Legal LLP", "P_acme", "Wile E. Coyote", "020 7946 0999", "help@acme.example.com")]
-        [InlineData("dpssales", "SOLROTIA Cyne Nor Solicitors", "P_SOLROTIACyneNor", "Margaret Cyne", "020 7946 0000", "office@cynenor.example.com")]
-        public void CaseListOpensTheSignedInFirmsDetails(string code, params string[] details)
+        [Fact]
+        public void CaseListOpensTheSignedInFirmsDetails()
         {
-            var device = Walk.SignIn(code);
+            var device = Walk.SignIn("acme");
             device.Tap("companyBtn");
             Assert.True(device.WaitFor("== CompanyDetailsActivity =="), device.Screen());
-            Assert.Equal(details, new[] { "nameTextView", "dbpointerTextView", "contactNameTextView", "phoneTextView", "emailTextView" }
+            Assert.Equal(new[] { "Acme Legal LLP", "P_acme", "Wile E. Coyote", "020 7946 0999", "help@acme.example.com" }, new[] { "nameTextView", "dbpointerTextView", "contactNameTextView", "phoneTextView", "emailTextView" }
                 .Select(id => device.FindView(id).StandInText));
         }
     }

@@ -51,6 +51,8 @@ namespace SafeChat.Tests.Jobs
             var root = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "SafeChat.sln"))) root = root.Parent;
             Assert.Equal(File.ReadAllBytes(Path.Combine(root.FullName, "stubs", "Server", "docs", "engagement-letter.pdf")), File.ReadAllBytes(saved));
+            device.Tap("emailBtn");
+            Assert.Equal("mail: to:  | subject: File shared from SafeChat | File Name: engagement-letter.pdf | attached: engagement-letter.pdf", device.Events.Last());
 
             // Opened again, offline: the saved file is shown without a download.
             device.Back();

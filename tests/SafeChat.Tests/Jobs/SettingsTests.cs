@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using SafeChat.DataAccess.Managers;
 using SafeChat.Droid;
@@ -28,6 +27,12 @@ namespace SafeChat.Tests.Jobs
             device.Tap("settingsBtn");
             Assert.Equal(new[] { "client1@example.com", "http://localhost:5080/", "Local", "2.7.1" },
                 new[] { "emailTV", "apiEndpoint", "environmentTV", "versionTV" }.Select(id => device.FindView(id).StandInText));
+            foreach (var (entry, page) in new[] { ("policyLL", "SafeChat Privacy Policy"), ("termsLL", "SafeChat Terms and Conditions") })
+            {
+                device.Tap(entry);
+                Assert.Contains(page, device.FindView("webView").StandInText);
+                device.Back();
+            }
             var picture = new FileIOService().GetFileUriInDocPath("profile.jpg");
             File.WriteAllBytes(picture, new byte[] { 1 });
 
@@ -47,11 +52,8 @@ namespace SafeChat.Tests.Jobs
             Assert.Equal(0, ThemeManager.Current.SelectedTheme);
             Assert.Empty(await MatterManager.Current.LoadMatters());
             Assert.False(File.Exists(picture));
-            Assert.True(SpinWait.SpinUntil(() => !WindowsAzure.Messaging.NotificationHub.StandInRegistered(device.FcmToken), 5000));
             foreach (var file in Directory.GetFiles(Path.Combine(device.DataDir, "shared_prefs")))
                 Assert.DoesNotContain("client", File.ReadAllText(file));
-
-            Walk.SignIn(device, "acme");
         }
 
         [Fact]

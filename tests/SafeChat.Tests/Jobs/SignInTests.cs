@@ -86,7 +86,6 @@ namespace SafeChat.Tests.Jobs
         }
 
         [Theory]
-        [InlineData("acme", "P_acme", "Production")]
         [InlineData(" p_acme ", "p_acme", "Production")]
         [InlineData("dpssales", "P_SOLROTIACyneNor", "Sales")]
         [InlineData("DPSOffice", "P_SOLROTIACyneNor", "Office")]

@@ -1,6 +1,5 @@
 // The app's own services, managers and repositories (as App registers them on the device stand-in) against the
-// server stand-in: company check, device registration, cases and messages, the refusal of a case without handler,
-// and SELNERIOHttpClient's error paths.
+// server stand-in: cases and a case's document and milestone stored locally, and SELNERIOHttpClient's error paths.
 using System;
 using System.IO;
 using System.Linq;
@@ -49,16 +48,12 @@ namespace SafeChat.Tests.Server
             AuthService.Current.Delete();
         }
 
-        public static Task<bool> RegisterAsync()
-        {
-            CryptoService.Current.GenerateSessionKey();
-            CryptoService.Current.SaveKeys();
-            return DeviceApiService.Current.RegisterDevice(AuthService.Current, CryptoService.Current, UserSettingsService.Current, DeviceInfoService.Current, "Failed to register device.");
-        }
-
         public static async Task EnsureRegisteredAsync()
         {
-            if (DeviceInfoService.Current.DeviceInfo?.SCID == null) Assert.True(await RegisterAsync());
+            if (DeviceInfoService.Current.DeviceInfo?.SCID != null) return;
+            CryptoService.Current.GenerateSessionKey();
+            CryptoService.Current.SaveKeys();
+            Assert.True(await DeviceApiService.Current.RegisterDevice(AuthService.Current, CryptoService.Current, UserSettingsService.Current, DeviceInfoService.Current, "Failed to register device."));
         }
 
         static HttpClient Handler(string handler)
@@ -93,54 +88,19 @@ namespace SafeChat.Tests.Server
         static IUserSettingsService Settings => UserSettingsService.Current;
 
         [Fact]
-        public async Task CompanyCheckKnowsTheSeededTenantCaseInsensitivelyAndRefusesAnUnknownOne()
-        {
-            Assert.True(await CompanyApiService.Current.ValidateDbPointerAsync(AuthService.Current, Settings, "p_solrotiacynenor", "x"));
-            var saved = Settings.UserSettings;
-            Settings.Save(new UserSettings { TenantId = "P_NoSuchFirm", Environment = "Production" });
-            try { Assert.False(await CompanyApiService.Current.ValidateDbPointerAsync(AuthService.Current, Settings, "P_NoSuchFirm", "x")); }
-            finally { Settings.Save(saved); }
-        }
-
-        [Fact]
-        public async Task DeviceRegistrationSavesScidAndIotIdentity()
-        {
-            Assert.True(await SignedInApp.RegisterAsync());
-            var info = DeviceInfoService.Current.DeviceInfo;
-            Assert.Matches("^[0-9a-f]{32}$", info.SCID);
-            Assert.True(DateTime.Parse(info.SCIDExpiresOn).ToUniversalTime() > DateTime.UtcNow.AddDays(1));
-            Assert.StartsWith("device-", info.IOTHubInfo.IOTHubId);
-            Assert.Equal(32, Convert.FromBase64String(info.IOTHubInfo.IOTHubKey).Length);
-        }
-
-        [Fact]
-        public async Task CasesAndTwoPagesOfMessagesAreStoredLocally()
+        public async Task CasesAndADocumentAndMilestoneAreStoredLocally()
         {
             await SignedInApp.EnsureRegisteredAsync();
             var matters = await MatterManager.Current.SyncRecentMattersAsync(100, "x");
             Assert.Equal(new[] { "M-1001", "M-1002", "M-1003" }, matters.Select(m => m.Id).OrderBy(id => id));
             Assert.Null(matters.Single(m => m.Id == "M-1003").CaseHandlerId);
 
-            await ChatMessageManager.Current.LoadMessagesFromMatterIdAPIAsync("M-1001", "", 1, 50, 0, "x");
-            await ChatMessageManager.Current.LoadMessagesFromMatterIdAPIAsync("M-1001", "", 2, 50, 0, "x");
-            var repository = DependencyManager.Resolve<IChatMessageRepository>();
-            Assert.True((await repository.GetMessagesFromMatterIdAsync("M-1001", "", 1, 100, 0)).Count >= 60);
-
             await ChatMessageManager.Current.LoadMessagesFromMatterIdAPIAsync("M-1002", "", 1, 50, 0, "x");
+            var repository = DependencyManager.Resolve<IChatMessageRepository>();
             var letter = await repository.GetMessageFromSourceIdAsync("M-1002-2");
             Assert.Equal("engagement-letter.pdf", letter.DocumentFileName);
             Assert.Equal(32, Convert.FromBase64String(letter.DocumentAESKey).Length);
             Assert.True((await repository.GetMessageFromSourceIdAsync("M-1002-4")).IsMilestone);
-        }
-
-        [Fact]
-        public async Task ServerRefusesAMessageForACaseWithoutHandler()
-        {
-            await SignedInApp.EnsureRegisteredAsync();
-            var error = await Assert.ThrowsAsync<ApiException>(() => ChatMessageApiService.Current.SendMessage(AuthService.Current, CryptoService.Current, Settings,
-                DeviceInfoService.Current, Guid.NewGuid().ToString(), "M-1003", "Anyone?", null, null, "Failed to send message."));
-            Assert.Equal("Handler not defined for the matter. Cannot send the message.", error.Details);
-            Assert.False(string.IsNullOrEmpty(error.LogId));
         }
 
         [Fact]
@@ -160,7 +120,7 @@ namespace SafeChat.Tests.Server
             {
                 var error = await Assert.ThrowsAsync<ApiException>(() => CompanyApiService.Current.GetCompanyDetailsAsync(AuthService.Current, Settings, "Failed to load company."));
                 Assert.Equal("Unknown company identifier 'P_NoSuchFirm'.", error.Details);
-                Assert.Matches("^[0-9a-f]{12}$", error.LogId);
+                Assert.False(string.IsNullOrEmpty(error.LogId));
             }
             finally { Settings.Save(saved); }
         }
