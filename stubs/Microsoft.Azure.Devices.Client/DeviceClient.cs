@@ -4,8 +4,8 @@
 // Hub routes (host = HostName of the connection string, plain http on loopback):
 //   POST   /devices/{deviceId}/messages/events               device-to-cloud event, body = message bytes
 //   GET    /devices/{deviceId}/messages/deviceBound          cloud-to-device receive, long poll (server holds up
-//                                                            to ~20 s): 200 with body, ETag = "lock token" and
-//                                                            header iothub-messageid; 204 when nothing came
+//                                                            to ~20 s): 200 with body and ETag = "lock token";
+//                                                            204 when nothing came
 //   DELETE /devices/{deviceId}/messages/deviceBound/{lockToken}   complete (the message is not delivered again)
 // every route with ?api-version=2020-03-13 and
 //   Authorization: SharedAccessSignature sr={url-encoded HostName/devices/deviceId}&sig={sig}&se={expiry}

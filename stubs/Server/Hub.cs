@@ -17,7 +17,7 @@ namespace SafeChat.Server;
 /// <summary>One device's cloud-to-device queue: a received message stays locked for a minute until completed.</summary>
 public class DeviceQueue
 {
-    class Entry { public string Id, LockToken; public byte[] Body; public DateTime LockedUntil; }
+    class Entry { public string LockToken; public byte[] Body; public DateTime LockedUntil; }
     readonly List<Entry> entries = new();
     TaskCompletionSource signal = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
@@ -25,13 +25,13 @@ public class DeviceQueue
     {
         lock (entries)
         {
-            entries.Add(new Entry { Id = Guid.NewGuid().ToString("N"), Body = body });
+            entries.Add(new Entry { Body = body });
             signal.TrySetResult();
             signal = new(TaskCreationOptions.RunContinuationsAsynchronously);
         }
     }
 
-    public async Task<(string id, string lockToken, byte[] body)?> ReceiveAsync(TimeSpan wait, CancellationToken ct)
+    public async Task<(string lockToken, byte[] body)?> ReceiveAsync(TimeSpan wait, CancellationToken ct)
     {
         var until = DateTime.UtcNow + wait;
         while (true)
@@ -44,7 +44,7 @@ public class DeviceQueue
                 {
                     e.LockToken = Guid.NewGuid().ToString("N");
                     e.LockedUntil = DateTime.UtcNow.AddMinutes(1);
-                    return (e.Id, e.LockToken, e.Body);
+                    return (e.LockToken, e.Body);
                 }
                 changed = signal.Task;
             }
@@ -113,7 +113,6 @@ public class Hub
             var got = await Queue(id).ReceiveAsync(TimeSpan.FromSeconds(20), ctx.RequestAborted);
             if (got == null) return Results.NoContent();
             ctx.Response.Headers.ETag = "\"" + got.Value.lockToken + "\"";
-            ctx.Response.Headers["iothub-messageid"] = got.Value.id;
             return Results.Bytes(got.Value.body, "application/octet-stream");
         });
         app.MapDelete("/devices/{id}/messages/deviceBound/{lockToken}", (string id, string lockToken, HttpContext ctx) =>
