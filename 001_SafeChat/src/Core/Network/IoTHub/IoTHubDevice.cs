@@ -14,8 +14,8 @@ namespace Core.Network.IoTHub
     {
         DeviceClient deviceClinet;
         /// <summary>
-        /// This source is created once per instance and is never cancelled in the shown code, so
-        /// both loops keep running.
+        /// Disconnect cancels it, which ends both loops, and puts a new one in its place for the
+        /// next Connect.
         /// </summary>
         CancellationTokenSource TokeSource = new CancellationTokenSource();
         bool sendMessage;
@@ -51,13 +51,16 @@ namespace Core.Network.IoTHub
         {
             try
             {
+                // A second Connect first closes the previous client and ends its loops.
+                Disconnect();
                 // The client is built over HTTP 1, so receiving works by polling rather than by a
                 // held connection.
                 deviceClinet = DeviceClient.CreateFromConnectionString(ConnectionString(), TransportType.Http1);
-                deviceClinet.SetConnectionStatusChangesHandler(ConnectionStatusChanged);
-                // OpenAsync is not awaited, so IsConnected is set before the open has finished and
-                // an open failure is not caught here.
-                deviceClinet.OpenAsync();
+                // The loops keep to this client, so a later Connect's client is not touched by them.
+                var client = deviceClinet;
+                client.SetConnectionStatusChangesHandler(ConnectionStatusChanged);
+                // The open is waited for, so an open failure is caught below and Connect returns false.
+                client.OpenAsync().GetAwaiter().GetResult();
                 IsConnected = true;
                 Console.WriteLine("IoTHubDevice Connected. ");
 
@@ -72,22 +75,25 @@ namespace Core.Network.IoTHub
                         if (sendMessage == true)
                         {
                             Console.WriteLine("Sending Message to Iot Hub");
-                            var messageString = outgoingMessage;
+                            string messageString;
+                            // Taken before the send, so a message queued while it runs is sent next.
+                            lock (this)
+                            {
+                                messageString = outgoingMessage;
+                                sendMessage = false;
+                                outgoingMessage = null;
+                            }
                             var messageBody = Encoding.UTF8.GetBytes(messageString);
 
                             try
                             {
                                 var message = new Message(messageBody);
-                                await deviceClinet.SendEventAsync(message);
+                                await client.SendEventAsync(message);
                             }
                             catch (Exception ex)
                             {
-                                // OnError has no null check, so a send failure with no subscriber
-                                // throws inside this loop.
-                                OnError(this,ex);
+                                OnError?.Invoke(this, ex);
                             }
-                            sendMessage = false;
-                            outgoingMessage = null;
                         }
                         await Task.Delay(1);
                     } while (!ct.IsCancellationRequested);
@@ -97,21 +103,37 @@ namespace Core.Network.IoTHub
                 {
                     do
                     {
-                        // Each received message is raised as UTF-8 text and then completed, so the
-                        // hub does not deliver it again.
-                        Microsoft.Azure.Devices.Client.Message receivedMessage = await deviceClinet.ReceiveAsync();
-                        if (receivedMessage != null)
+                        try
                         {
-                            string messageData = Encoding.UTF8.GetString(receivedMessage.GetBytes());
-                            OnMessageReceived(messageData);
-                            await deviceClinet.CompleteAsync(receivedMessage);
+                            // Each received message is raised as UTF-8 text and then completed, so the
+                            // hub does not deliver it again.
+                            Microsoft.Azure.Devices.Client.Message receivedMessage = await client.ReceiveAsync();
+                            if (receivedMessage != null)
+                            {
+                                string messageData = Encoding.UTF8.GetString(receivedMessage.GetBytes());
+                                OnMessageReceived(messageData);
+                                await client.CompleteAsync(receivedMessage);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failed receive is reported, unless Disconnect closed the client, and
+                            // ends receiving until the next Connect.
+                            if (!ct.IsCancellationRequested)
+                            {
+                                OnError?.Invoke(this, ex);
+                            }
+                            break;
                         }
                     } while (!ct.IsCancellationRequested);
 
-                    // Reached only after cancellation; then the client is closed and the flag
-                    // cleared.
-                    deviceClinet.CloseAsync().GetAwaiter().GetResult();
-                    IsConnected = false;
+                    // Reached after cancellation or a failed receive; then the client is closed and,
+                    // unless a later Connect replaced it, the flag cleared.
+                    client.CloseAsync().GetAwaiter().GetResult();
+                    if (client == deviceClinet)
+                    {
+                        IsConnected = false;
+                    }
                 }, ct);
 
                 return true;
@@ -120,21 +142,20 @@ namespace Core.Network.IoTHub
             {
                 Console.WriteLine(e.Message);
                 IsConnected = false;
-                // Raised without a null check, so a failed connect with no OnError subscriber
-                // throws from the catch.
-                OnError(this, e);
+                OnError?.Invoke(this, e);
                 return false;
             }
         }
 
         /// <summary>
-        /// Closes the client but does not cancel the token, so both loops keep running against the
-        /// closed client.
+        /// Cancels the token, so both loops end, and closes the client.
         /// </summary>
         public void Disconnect()
         {
             if (deviceClinet != null)
             {
+                TokeSource.Cancel();
+                TokeSource = new CancellationTokenSource();
                 deviceClinet.CloseAsync().GetAwaiter().GetResult();
                 IsConnected = false;
                 Console.WriteLine("IoTHubDevice Disconnected. ");
@@ -155,31 +176,32 @@ namespace Core.Network.IoTHub
             {
                 case ConnectionStatus.Connected:
                     IsConnected = true;
-                    // The event is raised without a null check, so a status change with no
-                    // subscriber throws.
-                    OnConnectionStateChanged(this, new IOTHubConnectionEvent { state = ConnectionState.Connected });
+                    OnConnectionStateChanged?.Invoke(this, new IOTHubConnectionEvent { state = ConnectionState.Connected });
                     break;
                 case ConnectionStatus.Disconnected:
                     IsConnected = false;
-                    OnConnectionStateChanged(this, new IOTHubConnectionEvent { state = ConnectionState.DisConnected });
+                    OnConnectionStateChanged?.Invoke(this, new IOTHubConnectionEvent { state = ConnectionState.DisConnected });
                     break;
                 case ConnectionStatus.Disabled:
                     IsConnected = false;
-                    OnConnectionStateChanged(this, new IOTHubConnectionEvent { state = ConnectionState.Disabled});
+                    OnConnectionStateChanged?.Invoke(this, new IOTHubConnectionEvent { state = ConnectionState.Disabled});
                     break;
                 case ConnectionStatus.Disconnected_Retrying:
-                    OnConnectionStateChanged(this, new IOTHubConnectionEvent { state = ConnectionState.Retrying });
+                    OnConnectionStateChanged?.Invoke(this, new IOTHubConnectionEvent { state = ConnectionState.Retrying });
                     break;
             }
         }
 
         /// <summary>
-        /// The text is set before the flag so the send loop never sees the flag with the old text.
+        /// Text and flag are set together, under the lock the send loop takes them by.
         /// </summary>
         public void SendMessage(string message)
         {
-            outgoingMessage = message;
-            sendMessage = true;
+            lock (this)
+            {
+                outgoingMessage = message;
+                sendMessage = true;
+            }
         }
             
         protected virtual void OnMessageReceived(string message)
