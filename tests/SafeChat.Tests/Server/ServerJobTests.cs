@@ -1,5 +1,5 @@
 // The app's own services, managers and repositories (as App registers them on the device stand-in) against the
-// server stand-in: cases and a case's document and milestone stored locally, and SELNERIOHttpClient's error paths.
+// server stand-in: cases and a case's document and milestone stored locally, the sync time, and SELNERIOHttpClient's error paths.
 using System;
 using System.IO;
 using System.Linq;
@@ -149,6 +149,41 @@ namespace SafeChat.Tests.Server
             Assert.Equal("SOLROTIA Cyne Nor Solicitors", details.Name);
             Assert.True(AuthService.Current.AuthInfo.ExpiresOn > DateTime.Now.Ticks);
             Assert.NotEqual(expiredJwt, AuthService.Current.AuthInfo.AccessToken);
+
+            // With no account left for silent renewal, the interactive sign-in renews the token.
+            var tokens = DependencyManager.Resolve<TokenService>();
+            foreach (var account in await tokens.PCA.GetAccountsAsync()) await tokens.PCA.RemoveAsync(account);
+            AuthService.Current.Save(new AuthInfo { UserObjId = old.UserObjId, AccessToken = expiredJwt, ExpiresOn = DateTime.Now.AddMinutes(-1).Ticks });
+            details = await CompanyApiService.Current.GetCompanyDetailsAsync(AuthService.Current, Settings, "x");
+            Assert.Equal("SOLROTIA Cyne Nor Solicitors", details.Name);
+            Assert.NotEqual(expiredJwt, AuthService.Current.AuthInfo.AccessToken);
+        }
+
+        /// <summary>Passes DeviceInfoService through, noting when a fetch first reads the device's identity.</summary>
+        class DeviceInfoWatch : IDeviceInfoService
+        {
+            public DateTime? FirstRead;
+            public readonly TaskCompletionSource<DateTime> Stored = new TaskCompletionSource<DateTime>();
+            public DeviceInfo DeviceInfo { get { FirstRead ??= DateTime.Now; return DeviceInfoService.Current.DeviceInfo; } }
+            public bool Save(DeviceInfo deviceInfo) => DeviceInfoService.Current.Save(deviceInfo);
+            public DateTime? LastSyncTime => DeviceInfoService.Current.LastSyncTime;
+            public void UpdateLastSyncTime(DateTime dateTime) { DeviceInfoService.Current.UpdateLastSyncTime(dateTime); Stored.TrySetResult(dateTime); }
+        }
+
+        [Fact]
+        public async Task SyncTimeIsTakenBeforeThePagesAreFetched()
+        {
+            await SignedInApp.EnsureRegisteredAsync();
+            DeviceInfoService.Current.UpdateLastSyncTime(DateTime.Now.AddMinutes(-1));
+            var watch = new DeviceInfoWatch();
+            DataSyncManager.Current.Initialize(AuthService.Current, CryptoService.Current, Settings, watch);
+            try
+            {
+                DataSyncManager.Current.SyncRecentMessages();
+                var stored = await watch.Stored.Task.WaitAsync(TimeSpan.FromSeconds(30));
+                Assert.True(stored < watch.FirstRead, "stored " + stored.ToString("o") + ", first fetch " + watch.FirstRead?.ToString("o"));
+            }
+            finally { DataSyncManager.Current.Initialize(AuthService.Current, CryptoService.Current, Settings, DeviceInfoService.Current); }
         }
     }
 }

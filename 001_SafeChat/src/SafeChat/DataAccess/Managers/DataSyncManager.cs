@@ -75,12 +75,14 @@ namespace SafeChat.DataAccess.Managers
 
                 syncingRecentMessages = true;
 
+                // Taken before the first page is asked for, so what changes while the pages are
+                // fetched and saved is fetched again by the next sync.
+                var syncStartTime = DateTime.Now;
                 var lastSyncTime = deviceInfoService.LastSyncTime;
                 // On the first run there is no stored time, so the sync looks back five minutes.
                 if (lastSyncTime == null)
                 {
-                    lastSyncTime = DateTime.Now.AddMinutes(-5);
-                    deviceInfoService.UpdateLastSyncTime(DateTime.Now);
+                    lastSyncTime = syncStartTime.AddMinutes(-5);
                 }
                 // Stored times are local, and the server query takes a UTC string.
                 var lastSyncTimeUTCStr = lastSyncTime?.ToUTCStringFromLocalTime();
@@ -114,7 +116,7 @@ namespace SafeChat.DataAccess.Managers
                 }
 
                 // The sync time moves forward only after every page is saved.
-                deviceInfoService.UpdateLastSyncTime(DateTime.Now);
+                deviceInfoService.UpdateLastSyncTime(syncStartTime);
 
                 syncingRecentMessages = false;
             }

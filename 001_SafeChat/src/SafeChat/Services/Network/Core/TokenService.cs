@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json.Linq;
 using SafeChat.Core.Configurations;
+using SafeChat.Core.Contracts.Common;
+using SOLROTIA.Core.IoC;
 
 namespace SafeChat.Services.Network.Core
 {
@@ -88,7 +90,11 @@ namespace SafeChat.Services.Network.Core
                 }
 
                 // Alert if any exception excluding user cancelling sign-in dialog
-                return (((ex as MsalException)?.ErrorCode != MsalError.AuthenticationCanceled) ? false : false);
+                if ((ex as MsalException)?.ErrorCode != MsalError.AuthenticationCanceled)
+                {
+                    DependencyManager.Resolve<IErrorHandler>().showError(ex, "Failed to sign in.");
+                }
+                return false;
             }
         }
         public async Task<bool> AquireTokenSilentAsync()
@@ -103,12 +109,9 @@ namespace SafeChat.Services.Network.Core
             }
             catch (Exception)
             {
-                // A failed silent call falls back to interactive sign-in, but its result is
-                // discarded and false is still returned.
-                await AquireTokenAsync();
+                // A failed silent call falls back to interactive sign-in, whose result is returned.
+                return await AquireTokenAsync();
             }
-
-            return false;
         }
 
         public async Task<bool> OnPasswordReset()
