@@ -115,11 +115,11 @@ namespace SafeChat.Core.Helpers
 
             _alertTimeOutTimer = new Timer((state) =>
                 {
-                    // The check avoids a second SetResult when the view already completed the
-                    // task.
+                    // TrySetResult, so an answer that lands just before the timer does not make
+                    // it throw.
                     if (!errorViewtcs.Task.IsCompleted)
                     {
-                        errorViewtcs.SetResult(ErrorViewAction.Cancel);
+                        errorViewtcs.TrySetResult(ErrorViewAction.Cancel);
                     }
 
                     _alertTimeOutTimer = null;

@@ -93,8 +93,8 @@ namespace SafeChat.DataAccess.Managers
         public async void OnNewMessageReceived(object source, ChatMessageEventArgs args)
         {
             // This handler is async void, so nothing can reach the caller. Any exception ends the
-            // handler silently, and the steps after the failing one, including the event, do not
-            // run.
+            // handler and is shown through the error handler; the steps after the failing one,
+            // including the event, do not run.
             try
             {
                 ChatMessageDTO newMessage = args.RTChatMessage;
@@ -176,12 +176,13 @@ namespace SafeChat.DataAccess.Managers
                     if (onNewMessage != null)
                     {
                         // Handlers run inline, inside the try, so an exception from a handler is
-                        // swallowed too.
+                        // shown too.
                         onNewMessage(this, new NewChatMessageEvent { chatMessage = newChatMessage });
                     }
                 }
-            } catch (Exception)
+            } catch (Exception ex)
             {
+                IoC.DependencyManager.Resolve<SafeChat.Core.Contracts.Common.IErrorHandler>().showError(ex, "Failed to process a new message.");
             }
         }
 

@@ -209,7 +209,7 @@ namespace SafeChat.DataAccess.Managers
 				MatterRef = dto.MatterRef?.Trim(),
                 Created = (dto.CreatedOn?.Trim().ToUTCDateTimeFromUTCString()),
 				LastUpdatedOnServer = (dto.LastUpdated?.Trim().ToUTCDateTimeFromUTCString()),
-				CaseHandlerId = dto.CaseHandler?.Id,
+				CaseHandlerId = dto.CaseHandler?.Id?.Trim(),
 				AppId = dto.AppId?.Trim(),
                 FileId = dto.FileId?.Trim(),
                 BranchId = dto.BranchId,

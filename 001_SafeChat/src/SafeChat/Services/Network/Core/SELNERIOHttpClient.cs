@@ -27,6 +27,7 @@ namespace SafeChat.Services.Network.Core
         /// bearer token.
         /// </summary>
         private static HttpClient httpClient { get; set; }
+        private static readonly object httpClientLock = new object();
         private IAuthenticationService authenticationService { get; set; }
         private IUserSettingsService userSettingsService { get; set; }
 
@@ -61,14 +62,16 @@ namespace SafeChat.Services.Network.Core
         /// </summary>
         private async Task initilize()
         {
-            // The null check is not locked, so two concurrent first calls can each create a
-            // client.
-            if (httpClient == null)
+            // Locked, so two concurrent first calls create one client.
+            lock (httpClientLock)
             {
-                httpClient = new HttpClient();
-                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Accept", "application/json");
-                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("SELNERIOAccessType", "Native");
-                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("APIVersion", "v2");
+                if (httpClient == null)
+                {
+                    httpClient = new HttpClient();
+                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Accept", "application/json");
+                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("SELNERIOAccessType", "Native");
+                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("APIVersion", "v2");
+                }
             }
             
             if (CrossConnectivity.Current.IsConnected)
@@ -194,9 +197,8 @@ namespace SafeChat.Services.Network.Core
 
             try
             {
-                // StringContent with no media type is sent as text/plain, not JSON.
                 HttpResponseMessage response = await httpClient.PostAsync(APIBaseUrl + path,
-                                                                new StringContent(payload));
+                                                                new StringContent(payload, Encoding.UTF8, "application/json"));
 
                 httpResponse = new HttpResponse
                 {
@@ -468,7 +470,7 @@ namespace SafeChat.Services.Network.Core
             try
             {
                 var fileContent = new ByteArrayContent(data);
-                fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
+                fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("application/octet-stream");
                 fileContent.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("form-data")
                 {
                     Name = "file",
