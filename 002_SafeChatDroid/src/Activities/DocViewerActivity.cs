@@ -84,7 +84,7 @@ namespace SafeChat.Droid.Activities
             String docFileExtension = System.IO.Path.GetExtension(chatMessage.DocumentName);
             if (!docFileExtension.ToLower().Equals(".pdf"))
             {
-                chatMessage.DocumentName = chatMessage.DocumentName.Replace(docFileExtension, ".pdf");
+                chatMessage.DocumentName = System.IO.Path.ChangeExtension(chatMessage.DocumentName, ".pdf");
             }
             chatMessage.DocumentFileName = Intent.GetStringExtra("DocumentFileName");
             if (String.IsNullOrEmpty(chatMessage.DocumentFileName))
@@ -94,7 +94,7 @@ namespace SafeChat.Droid.Activities
             String docFileNameExtension = System.IO.Path.GetExtension(chatMessage.DocumentFileName);
             if (!docFileNameExtension.ToLower().Equals(".pdf"))
             {
-                chatMessage.DocumentFileName = chatMessage.DocumentFileName.Replace(docFileNameExtension, ".pdf");
+                chatMessage.DocumentFileName = System.IO.Path.ChangeExtension(chatMessage.DocumentFileName, ".pdf");
             }
 
 
@@ -120,7 +120,7 @@ namespace SafeChat.Droid.Activities
             ImageView backButton = FindViewById<ImageView>(Resource.Id.backButton);
             backButton.Click += (sender, e) =>
             {
-                if (filePath != null)
+                if (filePath != null && File.Exists(filePath))
                 {
                     string myPath = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, fileName);
                     if (File.Exists(myPath))
@@ -145,6 +145,11 @@ namespace SafeChat.Droid.Activities
             ImageView emailBtn = FindViewById<ImageView>(Resource.Id.emailBtn);
             emailBtn.Click += async (sender, e) =>
             {
+                if (filePath == null || !File.Exists(filePath))
+                {
+                    Toast.MakeText(this, "Please wait", ToastLength.Short).Show();
+                    return;
+                }
                 var message = new EmailMessage
                 {
                     Subject = "File shared from SafeChat",
@@ -268,11 +273,11 @@ namespace SafeChat.Droid.Activities
             }
             catch (System.Security.Cryptography.CryptographicException ce)
             {
-
+                ShowSimpleErrorPopup("Error", "File can not be decrypted");
             }
             catch (Exception e)
             {
-
+                ShowSimpleErrorPopup("Error", "File can not be downloaded");
             }
             progressDialog.Dismiss();
         }
