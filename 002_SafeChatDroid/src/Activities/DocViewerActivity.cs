@@ -162,7 +162,14 @@ namespace SafeChat.Droid.Activities
 
             openBtn.Click += async (sender, e) =>
             {
-                OpenPDFAsync();
+                try
+                {
+                    await OpenPDFAsync();
+                }
+                catch (Exception)
+                {
+                    ShowSimpleErrorPopup("Error", "File can not be opened");
+                }
             };
 
             if (chatMessage.DocumentContainer != null && chatMessage.DocumentPath != null)
@@ -357,7 +364,7 @@ namespace SafeChat.Droid.Activities
             }
             catch (Exception ex)
             {
-
+                ShowSimpleErrorPopup("Error", "File can not be opened");
             }
         }
 
