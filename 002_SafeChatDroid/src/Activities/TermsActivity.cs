@@ -34,7 +34,7 @@ namespace SafeChat.Droid.Activities
             using (var reader = new StreamReader(stream))
             {
                 textContent = reader.ReadToEnd();
-                webView.LoadData(textContent, "text/html", "UTF-8");
+                webView.LoadData(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(textContent)), "text/html", "base64");
             }
         }
     }

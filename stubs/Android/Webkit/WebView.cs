@@ -43,10 +43,12 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
 
+        /// <summary>As on Android, data is URL-encoded text ('#' ends it, %xx are decoded) unless the encoding is "base64".</summary>
         public void LoadData(string data, string mimeType, string encoding)
         {
             Url = "data:" + mimeType;
             client.OnPageStarted(this, Url, null);
+            data = encoding == "base64" ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data ?? "")) : Uri.UnescapeDataString((data ?? "").Split('#')[0]);
             pageText = mimeType != null && mimeType.Contains("html") ? TextOf(data) : data ?? "";
         }
 
