@@ -89,7 +89,7 @@ namespace SafeChat.Droid.Activities
             string html = formattedError();
 
             emailBodyET.Text = html;
-            emailBodyWV.LoadData(html, "text/html", "UTF-8");
+            emailBodyWV.LoadData(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(html)), "text/html", "base64");
         }
 
         private string formattedError()
