@@ -211,6 +211,8 @@ namespace SafeChat.Droid.Activities
                 userSettings.PassCodeEnabled = true;
                 UserSettingsService.Current.Save(userSettings);
 
+                // The sign-in and set-up screens below are done; back from the case list leaves the app.
+                this.FinishAffinity();
                 Intent intent = new Intent(this, typeof(CaseListActivity));
                 this.StartActivity(intent);
             } 

@@ -37,8 +37,8 @@ namespace SafeChat.Droid.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            // This runs on each resume, not only the first, so returning to this screen attempts
-            // registration again.
+            // This runs on each resume, not only the first, so returning to this screen after a
+            // failed registration attempts it again.
             registerDevice();
         }
 
@@ -61,6 +61,7 @@ namespace SafeChat.Droid.Activities
                     Console.WriteLine("Register Device Completed");
                     var setup = new Intent(this, typeof(ThemeActivity));
                     StartActivity(setup);
+                    Finish();
                 }
                 else
                     Console.WriteLine("Failed to register device");
@@ -95,6 +96,7 @@ namespace SafeChat.Droid.Activities
             {
                 var casesPage = new Intent(this, typeof(CaseListActivity));
                 StartActivity(casesPage);
+                Finish();
             }
             else
             {

@@ -69,6 +69,8 @@ namespace SafeChat.Tests.Jobs
                 Assert.Equal("1234", settings.Passcode);
                 Assert.True(settings.PassCodeEnabled);
                 Assert.Equal("client1@example.com", UserSettingsService.Current.UserProfile.EmailAddress);
+                device.Back(); // the set-up screens are gone: back leaves the app
+                Assert.StartsWith("== (home screen: the app is not running) ==", device.Screen());
 
                 device = Device.Boot(App, device.DataDir);
                 Assert.StartsWith("== CaseListActivity ==", device.Screen());
@@ -81,6 +83,8 @@ namespace SafeChat.Tests.Jobs
                 Assert.Contains("buttat1 LinearLayout [@drawable/bullat_rounded_empty_cyan]", device.Screen());
                 Passcode(device, "1234");
                 Assert.StartsWith("== CaseListActivity ==", device.Screen());
+                device.Back(); // nor does the splash screen stay below the case list after a restart
+                Assert.StartsWith("== (home screen: the app is not running) ==", device.Screen());
             }
             finally { Walk.SignOut(); }
         }
@@ -99,6 +103,8 @@ namespace SafeChat.Tests.Jobs
                 var settings = UserSettingsService.Current.UserSettings;
                 Assert.Equal(tenant, settings.TenantId);
                 Assert.Equal(environment, settings.Environment);
+                device.Back(); // back from the theme screen goes to the login page, not to a second registration
+                Assert.StartsWith("== SplashActivity ==", device.Screen());
             }
             finally { Walk.SignOut(); }
         }
