@@ -168,6 +168,10 @@ namespace SafeChat.Droid.Activities
             {
                 passcode = passcode + curChar;
             }
+            else
+            {
+                return;
+            }
 
             if (passcode.Length == 1)
             {

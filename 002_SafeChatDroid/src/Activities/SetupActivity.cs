@@ -16,6 +16,7 @@ using Plugin.Connectivity;
 using Newtonsoft.Json;
 using Android.Support.V4.App;
 using Android.Content;
+using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
 namespace SafeChat.Droid.Activities
@@ -69,6 +70,7 @@ namespace SafeChat.Droid.Activities
             catch (Exception)
             {
                 Console.WriteLine("Failed to Register Device with Remote Services");
+                Toast.MakeText(this, "Failed to register device. Secure session initialization failed.", ToastLength.Long).Show();
             }
         }
     }
