@@ -381,6 +381,12 @@ namespace SafeChat.Droid.Activities
 
             imageUploadBtn.Enabled = true;
 
+            // A failed upload keeps the photo pending; the screen stays so it can be saved again.
+            if (ProfileImageUploadDownloadHelper.Current.capturedImage != null)
+            {
+                return;
+            }
+
             // All FFImageLoading caches are cleared so that images loaded elsewhere show the new
             // photo rather than a cached older one.
             await ImageService.Instance.InvalidateCacheAsync(CacheType.All);

@@ -48,8 +48,8 @@ namespace SafeChat.Droid.Helpers
         public IErrorHandler errorHandler { get ; set ; }
 
         /// <summary>
-        /// Persisted so a failed or interrupted upload still blocks downloads after restart,
-        /// keeping the server copy from overwriting the local picture.
+        /// Persisted so an interrupted upload still blocks downloads after restart, keeping the
+        /// server copy from overwriting the local picture.
         /// </summary>
         bool uploadPending
         {
@@ -103,7 +103,8 @@ namespace SafeChat.Droid.Helpers
 
         /// <summary>
         /// Skipped with no bitmap or while another upload runs; the pending flag is set before work
-        /// starts and cleared only when the server accepts the image.
+        /// starts and cleared when the upload ends, and the bitmap is cleared only when the server
+        /// accepts the image, so after a failure the same picture can be sent again.
         /// </summary>
         public async void UploadImage()
         {
@@ -135,26 +136,27 @@ namespace SafeChat.Droid.Helpers
                 }
 
                 fileIOService.SaveFileToDocPath(fileName, bytes);
-                // Cleared once written locally, so a retry uploads the saved file rather than the
-                // bitmap.
-                capturedImage = null;
 
                 var fileUri = fileIOService.GetFileUriInDocPath(profileImgName);
                 var file = fileIOService.GetFileInDocPath(fileUri);
 
                 if (await UserApiService.Current.SetProfileImageAsync(DeviceInfoService.Current, AuthService.Current, UserSettingsService.Current, CryptoService.Current, file, errorMsg))
                 {
-                    uploadPending = false;
+                    capturedImage = null;
                 }
-                
+
+                uploadPending = false;
                 Uploading = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                uploadPending = false;
                 Uploading = false;
+                errorHandler.showError(ex, "Failed to upload profile image.");
             }
 
-            // Raised on success and failure alike; subscribers must check state themselves.
+            // Raised on success and failure alike; subscribers must check state themselves (a
+            // failed upload leaves capturedImage set).
             OnUploadCompleted?.Invoke(this, null);
         }
 

@@ -104,11 +104,39 @@ namespace SafeChat.Tests.Jobs
             Assert.True(device.WaitFor("== CaseListActivity ==", 30), device.Screen());
             Assert.Contains("toast: User Saved", device.Events.Skip(seen));
 
+            Assert.Equal((width, height), await PictureOnServer());
+        }
+
+        [Fact]
+        public async Task PictureWhoseUploadFailsStaysToBeSavedAgain()
+        {
+            var photo = Path.Combine(device.DataDir, "photo.jpg");
+            File.WriteAllBytes(photo, Jpeg(1000, 250, 1));
+            device.Tap("imageUploadBtn");
+            device.Press("Select From Gallery");
+            device.Pick(photo);
+            device.Network("none");
+            device.Back();
+            device.Press("Save");
+            Assert.True(device.WaitFor("The Internet Connection Appears to be Offline."), device.Screen());
+            device.Press("OK");
+            Assert.StartsWith("== ProfileActivity ==", device.Screen());
+            Assert.DoesNotContain("toast: User Saved", device.Events.Skip(seen));
+
+            device.Network("wifi");
+            device.Back();
+            device.Press("Save");
+            Assert.True(device.WaitFor("== CaseListActivity ==", 30), device.Screen());
+            Assert.Equal((512, 128), await PictureOnServer());
+        }
+
+        static async Task<(int, int)> PictureOnServer()
+        {
             using (var http = new HttpClient())
             {
                 http.DefaultRequestHeaders.Add("Authorization", "Bearer " + AuthService.Current.AuthInfo.AccessToken);
                 var picture = SKBitmap.Decode(await http.GetByteArrayAsync(Server.TestServer.Url + "P_SOLROTIACyneNor/api/User/ProfileImage/client-1"));
-                Assert.Equal((width, height), (picture.Width, picture.Height));
+                return (picture.Width, picture.Height);
             }
         }
 
