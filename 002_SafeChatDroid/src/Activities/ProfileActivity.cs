@@ -463,6 +463,11 @@ namespace SafeChat.Droid.Activities
                     rotate = GetRotation(exif);
                 }
 
+                if (SelectedImagePath == null)
+                {
+                    return;
+                }
+
                 Java.IO.File imgFile = new Java.IO.File(SelectedImagePath);
                 Bitmap decodeImage = BitmapFactory.DecodeFile(imgFile.AbsolutePath);
                 // The image is scaled to fit a 512 by 512 box and turned by the EXIF angle, so a
@@ -486,7 +491,7 @@ namespace SafeChat.Droid.Activities
         /// <summary>
         /// Maps a gallery content URI to a file path in two steps: the text after the last colon of
         /// the first column is taken as a media id, and that id is then looked up in the external
-        /// images table to read its Data column.
+        /// images table to read its Data column. Null when either lookup finds nothing.
         /// </summary>
         string GetPathToImage(Android.Net.Uri uri)
         {
@@ -494,7 +499,7 @@ namespace SafeChat.Droid.Activities
 
             using (var cursor = Android.App.Application.Context.ContentResolver.Query(uri, null, null, null, null))
             {
-                cursor.MoveToFirst();
+                if (cursor == null || !cursor.MoveToFirst()) return null;
                 string document_id = cursor.GetString(0);
                 // For a value such as "image:1234" this yields "1234"; with no colon, LastIndexOf
                 // returns -1 and the whole string is used.
@@ -506,11 +511,9 @@ namespace SafeChat.Droid.Activities
             string selection = MediaStore.Images.Media.InterfaceConsts.Id + " =? ";
             using (var cursor = Android.App.Application.Context.ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, null, selection, new string[] { id }, null))
             {
-                // A null second cursor returns null, which later reaches the File constructor in
-                // OnActivityResult.
-                if (cursor == null) return path;
+                // A file the media store does not know gives null, which OnActivityResult ignores.
+                if (cursor == null || !cursor.MoveToFirst()) return path;
                 var columnIndex = cursor.GetColumnIndexOrThrow(MediaStore.Images.Media.InterfaceConsts.Data);
-                cursor.MoveToFirst();
                 path = cursor.GetString(columnIndex);
             }
 

@@ -4,7 +4,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
+using SafeChat.Droid.Activities;
 using SafeChat.Droid.Helpers;
 using SafeChat.Droid.Services;
 using SafeChat.Services.Network.Service;
@@ -128,6 +130,16 @@ namespace SafeChat.Tests.Jobs
             device.Press("Save");
             Assert.True(device.WaitFor("== CaseListActivity ==", 30), device.Screen());
             Assert.Equal((512, 128), await PictureOnServer());
+        }
+
+        [Fact]
+        public void GalleryPickTheMediaStoreDoesNotKnowIsIgnored()
+        {
+            var download = Android.Net.Uri.Parse("content://com.android.providers.downloads.documents/document/raw%3A%2Fsdcard%2FDownload%2Fscan.jpg");
+            device.Run(() => typeof(ProfileActivity).GetMethod("OnActivityResult", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(device.TopActivity, new object[] { ProfileActivity.PickImageId, Android.App.Result.Ok, new Android.Content.Intent { Data = download } }));
+            Assert.StartsWith("== ProfileActivity ==", device.Screen());
+            Assert.Null(ProfileImageUploadDownloadHelper.Current.capturedImage);
         }
 
         static async Task<(int, int)> PictureOnServer()
