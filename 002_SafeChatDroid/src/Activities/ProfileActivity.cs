@@ -62,8 +62,9 @@ namespace SafeChat.Droid.Activities
 
             SetContentView(Resource.Layout.profile_details);
 
-            // The result is not awaited or checked before the pictures directory is created below,
-            // so on a first run storage access may still be pending.
+            // The result is not awaited before the pictures directory is created below, so on a
+            // first run storage access may still be pending; the directory is made again when the
+            // answer arrives.
             ActivityCompat.RequestPermissions(this, new string[] {
                 Manifest.Permission.ReadExternalStorage,
                 Manifest.Permission.WriteExternalStorage,
@@ -153,8 +154,8 @@ namespace SafeChat.Droid.Activities
                 profileImageIV.SetImageResource(Resource.Drawable.ic_add_profile_image_96dp);
             }
 
-            // A download is started on every load; its completion handler replaces whatever bitmap
-            // was shown above with the saved one.
+            // A download is started on every load; its completion handler replaces the bitmap shown
+            // above with the saved one, unless a picked photo is pending by then.
             ProfileImageUploadDownloadHelper.Current.DownloadLatestImage();
 
             // Restores the progress state when the screen is reopened while an upload from an
@@ -357,7 +358,7 @@ namespace SafeChat.Droid.Activities
             }
 
             Bitmap userImage = ProfileImageUploadDownloadHelper.Current.GetSavedImage();
-            if (userImage != null)
+            if (userImage != null && ProfileImageUploadDownloadHelper.Current.capturedImage == null)
             {
                 profileImageIV.SetImageBitmap(userImage);
             }
@@ -549,6 +550,7 @@ namespace SafeChat.Droid.Activities
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            CreateDirectoryForPictures();
         }
 
         /// <summary>
