@@ -107,7 +107,7 @@ namespace SafeChat.Droid
         }
 
         public void Disconnect() {
-            iotDevice.IsConnected = false;
+            iotDevice.Disconnect();
         }
 
         //send into o DTO. serialize this to a string to send out

@@ -13,9 +13,10 @@ namespace SafeChat.Droid.Impl
     {
         public Task<ErrorViewAction> showError(ErrorViewModel errorVM, TaskCompletionSource<ErrorViewAction> tcs)
         {
-            // Only BaseActivity sets the current activity; the login screen is the Forms host.
+            // Only BaseActivity sets the current activity; the login screen is the Forms host, and
+            // is finished once the case list is reached.
             Activity activity = ((App)Application.Context).getCurrentActivity() ?? Xamarin.Forms.Forms.Context as Activity;
-            if (activity == null)
+            if (activity == null || activity.IsFinishing)
             {
                 tcs.TrySetResult(ErrorViewAction.Cancel);
                 return tcs.Task;

@@ -120,6 +120,8 @@ namespace Android.App
 
         public virtual void Finish() => ActivityManager.Finish(this);
 
+        public bool IsFinishing => Record?.Finishing == true;
+
         public void FinishAffinity() => ActivityManager.FinishAll();
 
         public void RequestPermissions(string[] permissions, int requestCode) =>
