@@ -233,7 +233,13 @@ namespace SafeChat.Droid.Fragments
                     messages.Add(message);
                     Activity.RunOnUiThread(() =>
                     {
-                        if (mAdapter != null)
+                        if (mAdapter == null)
+                        {
+                            // A chat that loaded no messages has no adapter yet, as in SendMessage.
+                            mAdapter = new MessageListRecyclerAdapter(messages, Activity, UserSettingsService.Current.UserProfile.Id, true);
+                            mRecyclerView.SetAdapter(mAdapter);
+                        }
+                        else
                         {
                             mAdapter.NotifyItemInserted(messages.Count - 1);
                         }
@@ -315,11 +321,11 @@ namespace SafeChat.Droid.Fragments
                 messages.InsertRange(0, list);
                 messages = messages.OrderBy(x => x.DatePosted).ToList();
 
-                if (messages.Count > 0)
+                if (messages.Count > 0 || mAdapter != null)
                 {
                     // A new adapter is built over the re-sorted list, because OrderBy/ToList
-                    // replaced the list object the previous adapter held. When nothing is loaded
-                    // at all, the previous adapter stays as it was.
+                    // replaced the list object the previous adapter held, even when nothing was
+                    // loaded. Only a chat with no messages and no adapter yet gets none.
                     mAdapter = new MessageListRecyclerAdapter(messages, Activity, UserSettingsService.Current.UserProfile.Id, true);
                     mRecyclerView.SetAdapter(mAdapter);
                 }

@@ -199,7 +199,7 @@ namespace SafeChat.Tests.Jobs
         }
 
         [Fact]
-        public void SearchFiltersAfterASecondOfQuiet()
+        public async Task SearchFiltersAfterASecondOfQuietAndShowsWhatIsSentMeanwhile()
         {
             Open("Employment contract review");
             Phone.Type("messageSearch", "bonus");
@@ -207,6 +207,11 @@ namespace SafeChat.Tests.Jobs
             Assert.True(Until(() => Bodies().Length < 50, 3), Phone.Screen());
             Assert.NotEmpty(Bodies());
             Assert.All(Bodies(), text => Assert.Contains("bonus", text));
+
+            Phone.Type("messageSearch", "nothing like this" + Run);
+            Assert.True(Until(() => Bodies().Length == 0, 3), Phone.Screen());
+            await SendAsync("Sent while searching" + Run);
+            Assert.Equal(new[] { "Sent while searching" + Run }, Bodies());
         }
 
         [Fact]
