@@ -387,9 +387,9 @@ namespace SafeChat.Droid.Fragments
                         FileIOService fileIOService = new FileIOService();
                         draftPath = SelectedImagePath;
                         // The extension is kept but the stored name is replaced by a GUID, so
-                        // "IMG_01.jpg" becomes "<guid>.jpg". The original file name is kept
-                        // separately in DocumentFileName for display.
-                        String ext = SelectedImagePath.Substring(SelectedImagePath.LastIndexOf('.'));
+                        // "IMG_01.jpg" becomes "<guid>.jpg" and a name without one just "<guid>".
+                        // The original file name is kept separately in DocumentFileName for display.
+                        String ext = System.IO.Path.GetExtension(SelectedImagePath);
                         documentName = Guid.NewGuid().ToString() + ext;
                         documentFileName = SelectedImagePath.Substring(SelectedImagePath.LastIndexOf('/') + 1);
                     }

@@ -85,10 +85,13 @@ namespace SafeChat.Droid.Helpers
                         var encryptedData = AESCryptoHelper.Encrypt(data, Convert.FromBase64String(documentAccessData.AesKey), Convert.FromBase64String(documentAccessData.AesIV));
 
                         var blob = new CloudBlockBlob(new Uri(documentAccessData.FileSasUri));
-                        // For example, "report.pdf" gives "PDF" in the metadata, and a name with
-                        // no extension gives an empty value.
+                        // For example, "report.pdf" gives "PDF" in the metadata. A name with no
+                        // extension gives no format, since blob metadata may not be empty.
                         var extension = Path.GetExtension(message.DocumentName).Replace(".", "");
-                        blob.Metadata.Add("SELNERIODocFormat", extension.ToUpper());
+                        if (extension != "")
+                        {
+                            blob.Metadata.Add("SELNERIODocFormat", extension.ToUpper());
+                        }
 						blob.Metadata.Add("SELNERIOMessageSourceId", message.SourceMessageId);
 						blob.Metadata.Add("SELNERIODocVersionId", message.DocVersionId);
 						blob.Metadata.Add("SELNERIOMessageSenderId", message.MessageSenderId);

@@ -152,6 +152,9 @@ namespace SafeChat.Tests.Jobs
             await SendAsync("Clause 9 is fine now" + Run);
             var pdf = Path.Combine(TestServer.Root, "stubs", "Server", "docs", "engagement-letter.pdf");
             await AssertUploadedAsync(await SendAsync("Signed letter" + Run, "Attach File", pdf), File.ReadAllBytes(pdf), "PDF");
+            var notes = Path.Combine(Phone.DataDir, "notes");
+            File.WriteAllText(notes, "Call the surveyor");
+            await SendAsync("Notes without an extension" + Run, "Attach File", notes);
             var photo = Path.Combine(Phone.DataDir, "photo.jpg");
             using (var bitmap = new SkiaSharp.SKBitmap(8, 8))
                 File.WriteAllBytes(photo, SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80).ToArray());
