@@ -40,21 +40,26 @@ namespace SafeChat.Droid.Helpers
         {
             pendingMessages = new List<string>();
             active = false;
+            Injectable.Inject(this);
         }
 
         public void SendMessage(SafeChat.DataAccess.Models.ChatMessage message)
         {
             // The queue is keyed by SourceMessageId, so queuing the same message twice sends it
-            // once.
-            if (!pendingMessages.Contains(message.SourceMessageId))
+            // once. The UI thread and the finished send's thread both come here, so the queue and
+            // the flag change only under the lock.
+            lock (pendingMessages)
             {
-                pendingMessages.Add(message.SourceMessageId);
+                if (!pendingMessages.Contains(message.SourceMessageId))
+                {
+                    pendingMessages.Add(message.SourceMessageId);
+                }
+                if (active)
+                {
+                    return;
+                }
+                active = true;
             }
-            if (active)
-            {
-                return;
-            }
-            active = true;
             // Only one send runs at a time. Calls made while it runs just queue the id, and that
             // message is later reloaded from the repository by id rather than taken from this
             // call.
@@ -131,17 +136,21 @@ namespace SafeChat.Droid.Helpers
                         });
                     }
                 }
-                catch (Exception)
+                catch (Exception error)
                 {
+                    errorHandler.showError(error, "Failed to send message.");
                 }
                 finally
                 {
                     // This runs after both success and failure, so the id leaves the queue either
                     // way. Storage is written only after the server call succeeds, so a failed
-                    // message keeps its stored state.
-                    pendingMessages.Remove(message.SourceMessageId);
-                    // Cleared before chaining so that sendNextMessage can start the next send.
-                    active = false;
+                    // message keeps its stored state and is sent again by SendPendingMessages.
+                    lock (pendingMessages)
+                    {
+                        pendingMessages.Remove(message.SourceMessageId);
+                        // Cleared before chaining so that sendNextMessage can start the next send.
+                        active = false;
+                    }
                     sendNextMessage();
                 }
             });
@@ -153,11 +162,16 @@ namespace SafeChat.Droid.Helpers
         /// </summary>
         private async void sendNextMessage()
         {
-            if (!active && pendingMessages.Count > 0)
+            string next;
+            lock (pendingMessages)
+            {
+                next = !active && pendingMessages.Count > 0 ? pendingMessages.First() : null;
+            }
+            if (next != null)
             {
                 using (var chatMessageRepository = DependencyManager.Resolve<IChatMessageRepository>())
                 {
-                    var message = await chatMessageRepository.GetMessageFromSourceIdAsync(pendingMessages.First());
+                    var message = await chatMessageRepository.GetMessageFromSourceIdAsync(next);
                     if (message != null)
                     {
                         SendMessage(message);

@@ -225,6 +225,8 @@ namespace SafeChat.Tests.Jobs
             Phone.Type("EditTextContent", "Written on the train" + Run);
             Phone.Tap("imageViewSend");
             Assert.True(Until(() => Messages.GetPendingMessages().Result.Any(m => m.Text == "Written on the train" + Run)));
+            Assert.True(Phone.WaitFor("-- dialog: Error --\n  The Internet Connection Appears to be Offline."), Phone.Screen());
+            Phone.Press("OK");
             Phone.Wait(1);
             Assert.DoesNotContain(await SignedInApp.HandlerViewAsync("handler-1", "M-2001"), m => (string)m["Text"] == "Written on the train" + Run);
 
