@@ -175,9 +175,10 @@ namespace SafeChat.Droid.Helpers {
                         repo.GetChatUserAsync(m.MessageSenderId)
                             .ContinueWith((task) => {                                
                                 // Runs on the captured UI context so the TextView is set on the
-                                // main thread; by then the holder may have been recycled for
-                                // another message.
-                                myViewHolder.mSenderEmailTV.Text = task.Result?.EmailAddress;
+                                // main thread; a failed lookup, or a holder recycled for another
+                                // message by then, leaves the text alone.
+                                if (task.Status == TaskStatus.RanToCompletion && myViewHolder.AdapterPosition == mChatMessages.IndexOf(m))
+                                    myViewHolder.mSenderEmailTV.Text = task.Result?.EmailAddress;
                             }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                 }
