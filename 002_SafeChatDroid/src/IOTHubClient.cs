@@ -138,7 +138,7 @@ namespace SafeChat.Droid
             var stringPayload = Convert.ToBase64String(b64);
 
             var tenentId = UserSettingsService.Current.UserSettings.TenantId;
-            var deviceType = "iOS";
+            var deviceType = "Android";
 
             var msgDTO = new IOTMessageDTO();
 
