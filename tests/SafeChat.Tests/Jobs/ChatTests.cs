@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -176,6 +177,22 @@ namespace SafeChat.Tests.Jobs
             Phone.Wait(2);
             Phone.Open();
             Assert.True(Phone.WaitFor("newMessageCountTV TextView \"2\"", 10), Phone.Screen());
+        }
+
+        [Fact]
+        public async Task AMilestoneDocumentOpensInTheViewerAsAMilestone()
+        {
+            Open("Employment contract review");
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("Authorization", "Bearer x.eyJvaWQiOiJoYW5kbGVyLTEifQ.x"); // handler-1
+                var pdf = new ByteArrayContent(File.ReadAllBytes(Path.Combine(TestServer.Root, "stubs", "Server", "docs", "engagement-letter.pdf")));
+                (await http.PostAsync(TestServer.Url + "P_SOLROTIACyneNor/handler/cases/M-2001/messages", new MultipartFormDataContent {
+                    { new StringContent("Completion statement" + Run), "text" }, { new StringContent("true"), "milestone" }, { pdf, "file", "completion.pdf" } })).EnsureSuccessStatusCode();
+            }
+            Assert.True(Phone.WaitFor("Completion statement" + Run, 10), Phone.Screen());
+            Phone.Tap("image_message_document#" + (Regex.Matches(Phone.Screen(), "image_message_document").Count - 1));
+            Assert.True(Phone.WaitFor("== DocViewerActivity ==") && Phone.TopActivity.Intent.GetBooleanExtra("IsMilestone", false), Phone.Screen());
         }
 
         static int NoMore() => Phone.Events.Count(e => e == "toast: No More Messages.");
