@@ -251,6 +251,12 @@ namespace SafeChat.Droid.Fragments
 
         private void OnMessageSent(object source, ChatMessageSentEvent args)
         {
+            // Pending messages of other matters may be sent while this chat is open; they stay out
+            // of it.
+            if (!string.Equals(SelectedMatter.Id, args.chatMessage.MatterId))
+            {
+                return;
+            }
             Activity.RunOnUiThread(async () =>
             {
                 
@@ -276,23 +282,22 @@ namespace SafeChat.Droid.Fragments
                         messages.Remove(oldMsg);
                         mAdapter.NotifyItemChanged(index);
                     }
-                    // The local pending record is deleted and the sent version is inserted below,
-                    // so storage ends up holding one copy per SourceMessageId.
+                    // The local pending record is deleted and the sent version is inserted, so
+                    // storage ends up holding one copy per SourceMessageId.
                     await repository.DeleteMessageAsync(existingMessage);
-                    
+                    await repository.InsertMessageAsync(args.chatMessage);
                 }
                 else
                 {
 
                     // No pending copy is on screen, for example after a reload dropped it, so the
-                    // sent message is appended as a new item.
+                    // sent message is appended as a new item. Storage already holds it, as
+                    // MessageSender updated it there.
                     messages.Add(args.chatMessage);
                     mAdapter.NotifyItemInserted(messages.Count - 1);
                     mRecyclerView.ScrollToPosition(messages.Count - 1);
 
                 }
-
-                await repository.InsertMessageAsync(args.chatMessage);
                 
             });
 

@@ -255,6 +255,44 @@ namespace SafeChat.Tests.Jobs
         }
 
         [Fact]
+        public async Task AMessageSentLaterStaysInItsOwnChatOnce()
+        {
+            var seen = Phone.Events.Count;
+            Action<string> writeOffline = text =>
+            {
+                Phone.Network("none");
+                Phone.Type("EditTextContent", text + Run);
+                Phone.Tap("imageViewSend");
+                Assert.True(Phone.WaitFor("-- dialog: Error --"), Phone.Screen());
+                Phone.Press("OK");
+            };
+            // sent when the chat comes back while a search hides it
+            Open("Employment contract review");
+            writeOffline("Sent from the tunnel");
+            Phone.Network("wifi");
+            Phone.Type("messageSearch", "nothing like this" + Run);
+            Assert.True(Until(() => Bodies().Length == 0, 3), Phone.Screen());
+            Phone.Home();
+            Phone.Open();
+            await OnServerAsync("Sent from the tunnel" + Run);
+            // sent while the chat of another case is open
+            writeOffline("Sent from the lift");
+            Phone.Back();
+            Assert.True(Phone.WaitFor("-- dialog: Error --"), Phone.Screen());
+            Phone.Press("OK");
+            Phone.Network("wifi");
+            Open("Settlement agreement", 0);
+            await OnServerAsync("Sent from the lift" + Run);
+            Phone.Wait(1);
+            Assert.Empty(Bodies());
+            Phone.Back();
+            Open("Employment contract review");
+            Assert.Single(Bodies(), text => text == "Sent from the tunnel" + Run);
+            Assert.Single(Bodies(), text => text == "Sent from the lift" + Run);
+            Assert.DoesNotContain(Phone.Events.Skip(seen), e => e.StartsWith("crash"));
+        }
+
+        [Fact]
         public void BlankTextAndACaseWithoutHandlerAreRefused()
         {
             Open("Employment contract review");
