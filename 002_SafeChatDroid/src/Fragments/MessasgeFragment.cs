@@ -546,6 +546,12 @@ namespace SafeChat.Droid.Fragments
                         SelectedImagePath = _CaptureFile.AbsolutePath;
                     }
 
+                    // A file the media store does not know gives no path, and nothing is attached.
+                    if (SelectedImagePath == null)
+                    {
+                        HideAttachedItem();
+                        return;
+                    }
                     // The label shows only the file name after the last '/'. This only runs when a
                     // result was OK and the read permission is granted.
                     ShowAttachedItem(SelectedImagePath.Substring(SelectedImagePath.LastIndexOf('/') + 1));

@@ -293,6 +293,18 @@ namespace SafeChat.Tests.Jobs
         }
 
         [Fact]
+        public void GalleryPickTheMediaStoreDoesNotKnowIsNotAttached()
+        {
+            Open("Employment contract review");
+            var host = typeof(Android.App.FragmentManager).GetProperty("Host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Phone.TopActivity.FragmentManager);
+            var fragment = ((System.Collections.IEnumerable)host.GetType().GetField("fragments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host)).OfType<SafeChat.Droid.Fragments.MessasgeFragment>().Single();
+            var download = Android.Net.Uri.Parse("content://com.android.providers.downloads.documents/document/raw%3A%2Fsdcard%2FDownload%2Fscan.pdf");
+            Phone.Run(() => fragment.OnActivityResult(SafeChat.Droid.Fragments.MessasgeFragment.PickImageId, Android.App.Result.Ok, new Android.Content.Intent { Data = download }));
+            Assert.StartsWith("== ChatActivity ==", Phone.Screen());
+            Assert.Null(Phone.FindView("attachedNameTV")); // shown only with an attachment
+        }
+
+        [Fact]
         public void BlankTextAndACaseWithoutHandlerAreRefused()
         {
             Open("Employment contract review");
