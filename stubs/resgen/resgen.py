@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stands in for Xamarin.Android's resource step (the part that writes Resource.designer.cs):
-# runs Debian's aapt over 002_SafeChatDroid/Resources and Properties/AndroidManifest.xml and turns
+# runs Debian's aapt over SafeChat.Droid/Resources and Properties/AndroidManifest.xml and turns
 # the R.java it makes into the nested classes of the partial SafeChat.Droid.Resource class that
 # the first commit does not already hold (Resource.2.designer.cs keeps Xml and the Styleable
 # static constructor, whose array fields are declared here from it;
@@ -9,7 +9,7 @@
 import os, re, shutil, subprocess, sys, tempfile
 
 ROOT = os.path.abspath(os.path.join(os.path.dirname(__file__), '..', '..'))
-APP = os.path.join(ROOT, '002_SafeChatDroid')
+APP = os.path.join(ROOT, 'SafeChat.Droid')
 OUT = os.path.join(APP, 'src', 'Resource.Generated.cs')
 FRAMEWORK = '/usr/share/android-framework-res/framework-res.apk'
 DESIGNER2 = os.path.join(APP, 'src', 'Resource.2.designer.cs')
