@@ -1,4 +1,4 @@
-// Issue 6: the chat of a case - through the app on the device stand-in against the server stand-in, signed in as
+// The chat of a case - through the app on the device stand-in against the server stand-in, signed in as
 // client-2 (case M-2001 has 55 messages, M-2002 no handler); and the core library's own IoT hub client.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 11: the case list's "Company Details" shows the signed-in firm's details from the server, through the app on the device stand-in.
+// The case list's "Company Details" shows the signed-in firm's details from the server, through the app on the device stand-in.
 using System;
 using System.Linq;
 using Xunit;

@@ -1,4 +1,4 @@
-// Issue 7: a document opened from a chat (DocViewerActivity) - downloaded from Azurite, decrypted, saved and opened -
+// A document opened from a chat (DocViewerActivity) - downloaded from Azurite, decrypted, saved and opened -
 // and the network rules for the download, through the app on the device stand-in.
 using System;
 using System.IO;

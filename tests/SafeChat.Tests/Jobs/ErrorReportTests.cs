@@ -1,4 +1,4 @@
-// Issue 10: error alerts (ErrorHandler, ErrorView) and the e-mail error report (ErrorReportingActivity) - through
+// Error alerts (ErrorHandler, ErrorView) and the e-mail error report (ErrorReportingActivity) - through
 // the app on the device stand-in; how the report ends, its empty-field rules and errors shown one at a time.
 using System;
 using System.IO;

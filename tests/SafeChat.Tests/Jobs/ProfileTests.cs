@@ -1,4 +1,4 @@
-// Issue 8: the profile (ProfileActivity, opened from the case list) - details from the server, the two validation
+// The profile (ProfileActivity, opened from the case list) - details from the server, the two validation
 // rules, and the picture scaled to fit 512 x 512 and uploaded - through the app on the device stand-in.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 12: the FCM token is registered with the Notification Hub, a push shows a notification, sign-out unregisters it
+// The FCM token is registered with the Notification Hub, a push shows a notification, sign-out unregisters it
 // and a new token comes, so pushes come again after the next sign-in - through the app on the device stand-in.
 using System;
 using System.IO;

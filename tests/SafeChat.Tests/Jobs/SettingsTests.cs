@@ -1,4 +1,4 @@
-// Issue 9: the settings page (account, passcode switch) and sign-out, through the app on the device stand-in.
+// The settings page (account, passcode switch) and sign-out, through the app on the device stand-in.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 5: sign in, register the device, choose a theme, set a passcode, reach the case list - through the app
+// Sign in, register the device, choose a theme, set a passcode, reach the case list - through the app
 // on the device stand-in against the server stand-in; and the company identifier and passcode set-up rules.
 using System;
 using System.IO;
