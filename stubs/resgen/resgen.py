@@ -2,7 +2,7 @@
 # Stands in for Xamarin.Android's resource step (the part that writes Resource.designer.cs):
 # runs Debian's aapt over SafeChat.Droid/Resources and Properties/AndroidManifest.xml and turns
 # the R.java it makes into the nested classes of the partial SafeChat.Droid.Resource class that
-# the first commit does not already hold (Resource.2.designer.cs keeps Xml and the Styleable
+# the first commit does not already hold (Resource.StyleableAndXml.designer.cs keeps Xml and the Styleable
 # static constructor, whose array fields are declared here from it;
 # Resource.cs keeps the Style class frame).
 # Usage: python3 stubs/resgen/resgen.py   (needs the packages aapt and android-framework-res)
@@ -12,8 +12,8 @@ ROOT = os.path.abspath(os.path.join(os.path.dirname(__file__), '..', '..'))
 APP = os.path.join(ROOT, 'SafeChat.Droid')
 OUT = os.path.join(APP, 'src', 'Resource.Generated.cs')
 FRAMEWORK = '/usr/share/android-framework-res/framework-res.apk'
-DESIGNER2 = os.path.join(APP, 'src', 'Resource.2.designer.cs')
-# Classes Resource.2.designer.cs already holds in full (Styleable only its static constructor,
+DESIGNER_STYLEABLE = os.path.join(APP, 'src', 'Resource.StyleableAndXml.designer.cs')
+# Classes Resource.StyleableAndXml.designer.cs already holds in full (Styleable only its static constructor,
 # which fills the support libraries' attribute arrays; their fields are declared here).
 SKIP = {'styleable', 'xml'}
 # Ids the code already numbers; aapt must give the same (pinned in Resources/values/public.xml).
@@ -67,7 +67,7 @@ def main():
             lines.append('            public const int %s = %d;' % (n, v))
         lines.append('        }')
         lines.append('')
-    styleables = re.findall(r'^\s*(\w+) = new int\[\]', open(DESIGNER2).read(), re.M)
+    styleables = re.findall(r'^\s*(\w+) = new int\[\]', open(DESIGNER_STYLEABLE).read(), re.M)
     lines += ['        public partial class Styleable', '        {']
     lines += ['            public static int[] %s;' % n for n in styleables]
     lines += ['        }']
