@@ -57,7 +57,7 @@ namespace SafeChat.Services.Network.Core
 
         /// <summary>
         /// Runs before every request. It creates the shared client once, requires connectivity, and
-        /// renews the token if it has expired. Both failures throw code -8000, which the retry
+        /// renews the token if it has expired. Both failures throw code Offline, which the retry
         /// logic does not retry.
         /// </summary>
         private async Task initilize()
@@ -86,7 +86,7 @@ namespace SafeChat.Services.Network.Core
 
                     if (!isSuccessful)
                     {
-                        throw new ApiException() { StatusCode = -8000, Summary = "Failed to Renew Access Token. Please try again later." };
+                        throw new ApiException() { StatusCode = (int)ApiException.ExceptionStatusCode.Offline, Summary = "Failed to Renew Access Token. Please try again later." };
                     }
 
                 }
@@ -97,7 +97,7 @@ namespace SafeChat.Services.Network.Core
             }
             else
             {
-                throw new ApiException() { StatusCode = -8000, Summary = "The Internet Connection Appears to be Offline." };
+                throw new ApiException() { StatusCode = (int)ApiException.ExceptionStatusCode.Offline, Summary = "The Internet Connection Appears to be Offline." };
             }
         }
 
@@ -163,9 +163,9 @@ namespace SafeChat.Services.Network.Core
             catch (Exception ex)
             {
                 var apiEx = throwCustomException(errorSummary, ex, httpResponse?.Message);
-                // Only -9000, meaning a timeout or HttpRequestException, is retried. Every other
+                // Only RequestTimedOut, meaning a timeout or HttpRequestException, is retried. Every other
                 // ApiException is thrown again unchanged.
-                if (apiEx.StatusCode != -9000 /* Time Out / Internet */)
+                if (apiEx.StatusCode != (int)ApiException.ExceptionStatusCode.RequestTimedOut)
                 {
                     throw apiEx;
                 }
@@ -240,7 +240,7 @@ namespace SafeChat.Services.Network.Core
             catch (Exception ex)
             {
                 var apiEx = throwCustomException(errorSummary, ex, httpResponse?.Message);
-                if (apiEx.StatusCode != -9000 /* Time Out / Internet */)
+                if (apiEx.StatusCode != (int)ApiException.ExceptionStatusCode.RequestTimedOut)
                 {
                     throw apiEx;
                 }
@@ -322,7 +322,7 @@ namespace SafeChat.Services.Network.Core
             catch (Exception ex)
             {
                 var apiEx = throwCustomException(errorSummary, ex, httpResponse?.Message);
-                if (apiEx.StatusCode != -9000 /* Time Out / Internet */)
+                if (apiEx.StatusCode != (int)ApiException.ExceptionStatusCode.RequestTimedOut)
                 {
                     throw apiEx;
                 }
@@ -438,7 +438,7 @@ namespace SafeChat.Services.Network.Core
             catch (Exception ex)
             {
                 var apiEx = throwCustomException(errorSummary, ex, httpResponse?.Message);
-                if (apiEx.StatusCode != -9000 /* Time Out / Internet */)
+                if (apiEx.StatusCode != (int)ApiException.ExceptionStatusCode.RequestTimedOut)
                 {
                     throw apiEx;
                 }
@@ -532,7 +532,7 @@ namespace SafeChat.Services.Network.Core
             catch (Exception ex)
             {
                 var apiEx = throwCustomException(errorSummary, ex, httpResponse?.Message);
-                if (apiEx.StatusCode != -9000 /* Time Out / Internet */)
+                if (apiEx.StatusCode != (int)ApiException.ExceptionStatusCode.RequestTimedOut)
                 {
                     throw apiEx;
                 }
@@ -617,7 +617,7 @@ namespace SafeChat.Services.Network.Core
 
                 // httpResponse is still null on failure paths here, so no body is appended.
                 var apiEx = throwCustomException(errorSummary, ex, httpResponse?.Message);
-                if (apiEx.StatusCode != -9000 /* Time Out / Internet */)
+                if (apiEx.StatusCode != (int)ApiException.ExceptionStatusCode.RequestTimedOut)
                 {
                     throw apiEx;
                 }
@@ -652,11 +652,11 @@ namespace SafeChat.Services.Network.Core
             int statusCode = 0;
             ApiExceptionPriority priority = ApiExceptionPriority.Meduim;
 
-            // HttpClient reports timeouts as TaskCanceledException, so they are marked -9000 and
+            // HttpClient reports timeouts as TaskCanceledException, so they are marked RequestTimedOut and
             // get retried.
             if (ex is TaskCanceledException)
             {
-                statusCode = -9000;
+                statusCode = (int)ApiException.ExceptionStatusCode.RequestTimedOut;
                 message = "The Request Timed Out.";
                 priority = ApiExceptionPriority.Low;
             }
@@ -670,8 +670,8 @@ namespace SafeChat.Services.Network.Core
             }
             else if (ex is HttpRequestException)
             {
-                // Network-level failures share -9000 with timeouts and are retried the same way.
-                statusCode = -9000;
+                // Network-level failures share RequestTimedOut with timeouts and are retried the same way.
+                statusCode = (int)ApiException.ExceptionStatusCode.RequestTimedOut;
                 message = "The request failed due to an underlying issue such as network connectivity, DNS failure, server certificate validation or timeout.";
 
             }
