@@ -48,11 +48,9 @@ namespace SafeChat.Droid
                 return;
             }
 
-            var name = CHANNEL_ID;
-            var description = string.Empty;
-            NotificationChannel channel = new NotificationChannel(CHANNEL_ID, name, NotificationImportance.Default)
+            NotificationChannel channel = new NotificationChannel(CHANNEL_ID, CHANNEL_ID, NotificationImportance.Default)
             {
-                Description = description,
+                Description = string.Empty,
                
             };
                var notificationManager = (NotificationManager)act.GetSystemService(NotificationService);

@@ -138,7 +138,6 @@ namespace SafeChat.Droid
             var stringPayload = Convert.ToBase64String(b64);
 
             var tenentId = UserSettingsService.Current.UserSettings.TenantId;
-            var deviceType = "Android";
 
             var msgDTO = new IOTMessageDTO();
 
@@ -147,14 +146,12 @@ namespace SafeChat.Droid
             {
                 SCID = deviceInfoService.DeviceInfo.SCID,
                 HMAC = hmac,
-                DeviceType = deviceType,
+                DeviceType = "Android",
                 TennentId = tenentId,
                 Type = "Message"
             };
 
-            var messageString = JsonConvert.SerializeObject(msgDTO);
-
-            iotDevice.SendMessage(messageString);
+            iotDevice.SendMessage(JsonConvert.SerializeObject(msgDTO));
 
         }
 

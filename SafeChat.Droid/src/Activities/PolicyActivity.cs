@@ -28,7 +28,6 @@ namespace SafeChat.Droid.Activities
         protected void loadHtmlTemplate(String templateName)
         {
             var assembly = typeof(ICryptoService).GetTypeInfo().Assembly;
-            var resource = assembly.GetManifestResourceNames();
             Stream stream = assembly.GetManifestResourceStream("SafeChat.Core.Resources.Legal." + templateName + ".html");
 
             string textContent = "";

@@ -455,7 +455,6 @@ namespace SafeChat.Droid.Activities
                     // captureUri and _CaptureFile are set only in the capture branch of
                     // selectProfileImage; if the activity was recreated while the camera was open,
                     // these instance and static fields may not hold the file just written.
-                    Android.Net.Uri imageURI = captureUri;
                     SelectedImagePath = _CaptureFile.AbsolutePath;
 
                     // Camera output is often stored unrotated with an EXIF orientation tag, so the
@@ -484,8 +483,6 @@ namespace SafeChat.Droid.Activities
                 profileImageIV.SetImageBitmap(ProfileImageUploadDownloadHelper.Current.capturedImage);
 
                 Toast.MakeText(this, "Profile image selected!", ToastLength.Short).Show();
-
-                var hasWriteContactsPermission = ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage);
             }
         }
 

@@ -88,7 +88,7 @@ namespace SafeChat.Droid.Activities
 			// The page is given this activity as its parent window for interactive sign-in.
 			var loginPage = new LoginPage(UserSettingsService.Current, AuthService.Current, new AuthNavigationHandler(this.Application), DependencyManager.Resolve<ILogger>())
 			{
-				ParentActivityOrWindow = (Android.Content.Context)this,
+				ParentActivityOrWindow = this,
 			};
 
 

@@ -526,9 +526,7 @@ namespace SafeChat.Droid.Fragments
             if (resultCode == Result.Ok)
             {
 
-                int permissionCheck = (int)ContextCompat.CheckSelfPermission(Context, Android.Manifest.Permission.ReadExternalStorage);
-
-                if (permissionCheck == (int)Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(Context, Android.Manifest.Permission.ReadExternalStorage) == Permission.Granted)
                 {
                     if (requestCode == PickImageId)
                     {

@@ -23,8 +23,7 @@ namespace SafeChat.Droid.Helpers
             // null.
             request.Headers.Add("Authorization", "Bearer " + AuthService.Current.AuthInfo.AccessToken);
             request.Headers.Add("SELNERIOAccessType", "Native");
-            var response  = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-            return response;
+            return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }
 }

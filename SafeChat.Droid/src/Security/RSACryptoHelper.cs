@@ -18,39 +18,34 @@ namespace SafeChat.Droid.Security
             using (RSACryptoServiceProvider RSA = new RSACryptoServiceProvider(KeyLength))
             {
                 RSA.PersistKeyInCsp = false;
-                RSAKeyPair keyPair = new RSAKeyPair()
+                return new RSAKeyPair()
                 {
                     PublicKey = RSA.ToXmlString(false),
                     PrivateKey = RSA.ToXmlString(true)
                 };
-                return keyPair;
             }
         }
 
         public static byte[] EncryptData(string publicKeyXML, byte[] dataToEncrypt)
         {
-            byte[] cipherbytes;
             using (RSACryptoServiceProvider RSA = new RSACryptoServiceProvider(KeyLength))
             {
                 RSA.FromXmlString(publicKeyXML);
                 RSA.PersistKeyInCsp = false;
                 // true selects OAEP padding, which limits one call to 2048/8 - 42 = 214 bytes of
                 // data.
-                cipherbytes = RSA.Encrypt(dataToEncrypt, true);
+                return RSA.Encrypt(dataToEncrypt, true);
             }
-            return cipherbytes;
         }
 
         public static byte[] DecryptData(string privateKeyXML, byte[] dataToDecrypt)
         {
-            byte[] decryptedBytes;
             using (RSACryptoServiceProvider RSA = new RSACryptoServiceProvider(KeyLength))
             {
                 RSA.FromXmlString(privateKeyXML);
                 RSA.PersistKeyInCsp = false;
-                decryptedBytes = RSA.Decrypt(dataToDecrypt, true);
+                return RSA.Decrypt(dataToDecrypt, true);
             }
-            return decryptedBytes;
         }
 
         /// <summary>

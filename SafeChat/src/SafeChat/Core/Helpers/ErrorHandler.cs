@@ -38,9 +38,8 @@ namespace SafeChat.Core.Helpers
         /// </summary>
         public void showError(Exception ex, string summary)
         {
-            if (ex is ApiException)
+            if (ex is ApiException e)
             {
-                ApiException e = (ApiException)ex;
                 showError(new ErrorViewModel() { ErrorCode = e.LogId, Summary = e.Summary, Details = e.Details });
             }
             else

@@ -564,7 +564,7 @@ namespace SafeChat.Services.Network.Core
 
             await initilize();
 
-            HttpResponse httpResponse = null; ;
+            HttpResponse httpResponse = null;
 
 
             try
@@ -601,13 +601,11 @@ namespace SafeChat.Services.Network.Core
 
                         // No StatusCode is set, so it stays at its default. The status is put into
                         // Summary instead.
-                        var error = new ApiException()
+                        throw new ApiException()
                         {
                             Summary = errorSummary + ". Status Code: " + ((int)response.StatusCode).ToString(),
                             Details = await response.Content.ReadAsStringAsync(),
                         };
-
-                        throw error;
                     }
                 }
 
@@ -646,7 +644,7 @@ namespace SafeChat.Services.Network.Core
         private ApiException throwCustomException(string errorSummary, Exception ex, string payload)
         {
 
-            if (ex is ApiException) return (ApiException)ex;
+            if (ex is ApiException apiException) return apiException;
 
             string message = "";
             int statusCode = 0;
@@ -685,15 +683,13 @@ namespace SafeChat.Services.Network.Core
                 }
             }
 
-            var apiEx = new ApiException()
+            return new ApiException()
             {
                 StatusCode = statusCode,
                 Summary = errorSummary,
                 Details = message,
                 Priority = priority
             };
-
-            return apiEx;
         }
 
         public class HttpResponse

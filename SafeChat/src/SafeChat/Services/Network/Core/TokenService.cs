@@ -139,15 +139,13 @@ namespace SafeChat.Services.Network.Core
             // Ticks are taken from local time, so stored expiry is only comparable with local-time
             // ticks.
             var expiresOn = ar.ExpiresOn.UtcDateTime.ToLocalTime().Ticks;
-            var accessToken = ar.AccessToken;
 
-            var authInfo = new AuthInfo()
+            authService.Save(new AuthInfo()
             {
                 UserObjId = objId,
                 ExpiresOn = expiresOn,
-                AccessToken = accessToken
-            };
-            authService.Save(authInfo);
+                AccessToken = ar.AccessToken
+            });
         }
 
         JObject ParseIdToken(string idToken)
@@ -180,10 +178,7 @@ namespace SafeChat.Services.Network.Core
             // Example: a 22-char segment gets 2 '=' (26 % 4 = 2... 22 % 4 = 2, so (4-2)%4 = 2); a
             // 24-char segment gets none.
             s = s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=');
-            var byteArray = Convert.FromBase64String(s);
-            var count = byteArray.Count();
-            string converted = Encoding.UTF8.GetString(byteArray, 0, count);
-            return converted;
+            return Encoding.UTF8.GetString(Convert.FromBase64String(s));
         }
 
 
