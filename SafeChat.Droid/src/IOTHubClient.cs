@@ -129,13 +129,13 @@ namespace SafeChat.Droid
             payload.DocVersionId = docVersionId;
 
             var payloadJson = JsonConvert.SerializeObject(payload);
-            var b64 = cryptoService.EncryptPayload(payloadJson);
+            var encryptedPayload = cryptoService.EncryptPayload(payloadJson);
 
             // The HMAC covers the encrypted bytes, before they are Base64-encoded into Payload.
-            var hmac = cryptoService.GenerateHMAC(b64);
+            var hmac = cryptoService.GenerateHMAC(encryptedPayload);
 
 
-            var stringPayload = Convert.ToBase64String(b64);
+            var stringPayload = Convert.ToBase64String(encryptedPayload);
 
             var tenentId = UserSettingsService.Current.UserSettings.TenantId;
 
@@ -162,9 +162,9 @@ namespace SafeChat.Droid
         /// </summary>
         private void OnMessageReceived(object source, IOTMessageEventArgs args)
         {
-            var IOTMessage = JsonConvert.DeserializeObject<IOTMessageDTO>(args.Message);
+            var iotMessage = JsonConvert.DeserializeObject<IOTMessageDTO>(args.Message);
 
-            if (IOTMessage == null)
+            if (iotMessage == null)
             {
                 Console.WriteLine("Invalid IOT Message: {0}", args.Message);
                 return;
@@ -172,7 +172,7 @@ namespace SafeChat.Droid
 
             // Checked before decrypting, so a payload that fails never reaches decryption or
             // listeners.
-            var validHMAC = cryptoService.ValidateHMAC(IOTMessage.MetaData.HMAC, IOTMessage.Payload);
+            var validHMAC = cryptoService.ValidateHMAC(iotMessage.MetaData.HMAC, iotMessage.Payload);
 
             if (!validHMAC)
             {
@@ -180,15 +180,15 @@ namespace SafeChat.Droid
                 return;
             }
 
-            var jsonPayload = cryptoService.decryptPayload(IOTMessage.Payload);
-            var ChatMessage = JsonConvert.DeserializeObject<ChatMessageDTO>(jsonPayload);
+            var jsonPayload = cryptoService.decryptPayload(iotMessage.Payload);
+            var chatMessage = JsonConvert.DeserializeObject<ChatMessageDTO>(jsonPayload);
 
             // With no subscribers the message is still decrypted, then discarded.
             if (this.onReceivedMessage != null)
             {
                 onReceivedMessage.Invoke(this, new ChatMessageEventArgs()
                 {
-                    RTChatMessage = ChatMessage
+                    RTChatMessage = chatMessage
                 });
             }
 

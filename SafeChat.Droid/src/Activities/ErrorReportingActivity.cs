@@ -187,12 +187,12 @@ namespace SafeChat.Droid.Activities
                 return;
             }
 
-            IEmailMessage emailMessenger = new EmailMessageBuilder().To(toEmailET.Text)
+            IEmailMessage email = new EmailMessageBuilder().To(toEmailET.Text)
                                                                                             .Subject(subjectET.Text)
                                                                                             .BodyAsHtml(createErrorHtmlToSend())
                                                                                             .Build();
-            var emailTask = CrossMessaging.Current.EmailMessenger;
-            emailTask.SendEmail(emailMessenger);
+            var emailMessenger = CrossMessaging.Current.EmailMessenger;
+            emailMessenger.SendEmail(email);
 
             emailSent();
         }

@@ -81,74 +81,74 @@ namespace SafeChat.Droid.Activities
             bullat4 = FindViewById<LinearLayout>(Resource.Id.buttat4);
             bullat4.SetBackgroundResource(roundedBullatEmpty);
 
-            LinearLayout button0 = FindViewById<LinearLayout>(Resource.Id.button1);
-            button0.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
-            button0.Click += (e, m) =>
-            {
-                AddToPasscodeAsync("1");
-            };
-
-            LinearLayout button1 = FindViewById<LinearLayout>(Resource.Id.button2);
+            LinearLayout button1 = FindViewById<LinearLayout>(Resource.Id.button1);
             button1.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
-            button1.Click += (object e, System.EventArgs m) =>
+            button1.Click += (e, m) =>
             {
-                AddToPasscodeAsync("2");
+                AddToPasscode("1");
             };
 
-            LinearLayout button2 = FindViewById<LinearLayout>(Resource.Id.button3);
+            LinearLayout button2 = FindViewById<LinearLayout>(Resource.Id.button2);
             button2.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
-            button2.Click += (e, m) =>
+            button2.Click += (object e, System.EventArgs m) =>
             {
-                AddToPasscodeAsync("3");
+                AddToPasscode("2");
             };
 
-            LinearLayout button3 = FindViewById<LinearLayout>(Resource.Id.button4);
+            LinearLayout button3 = FindViewById<LinearLayout>(Resource.Id.button3);
             button3.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button3.Click += (e, m) =>
             {
-                AddToPasscodeAsync("4");
+                AddToPasscode("3");
             };
 
-            LinearLayout button4 = FindViewById<LinearLayout>(Resource.Id.button5);
+            LinearLayout button4 = FindViewById<LinearLayout>(Resource.Id.button4);
             button4.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button4.Click += (e, m) =>
             {
-                AddToPasscodeAsync("5");
+                AddToPasscode("4");
             };
 
-            LinearLayout button5 = FindViewById<LinearLayout>(Resource.Id.button6);
+            LinearLayout button5 = FindViewById<LinearLayout>(Resource.Id.button5);
             button5.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button5.Click += (e, m) =>
             {
-                AddToPasscodeAsync("6");
+                AddToPasscode("5");
             };
 
-            LinearLayout button6 = FindViewById<LinearLayout>(Resource.Id.button7);
+            LinearLayout button6 = FindViewById<LinearLayout>(Resource.Id.button6);
             button6.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button6.Click += (e, m) =>
             {
-                AddToPasscodeAsync("7");
+                AddToPasscode("6");
             };
 
-            LinearLayout button7 = FindViewById<LinearLayout>(Resource.Id.button8);
+            LinearLayout button7 = FindViewById<LinearLayout>(Resource.Id.button7);
             button7.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button7.Click += (e, m) =>
             {
-                AddToPasscodeAsync("8");
+                AddToPasscode("7");
             };
 
-            LinearLayout button8 = FindViewById<LinearLayout>(Resource.Id.button9);
+            LinearLayout button8 = FindViewById<LinearLayout>(Resource.Id.button8);
             button8.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button8.Click += (e, m) =>
             {
-                AddToPasscodeAsync("9");
+                AddToPasscode("8");
             };
 
-            LinearLayout button9 = FindViewById<LinearLayout>(Resource.Id.button0);
+            LinearLayout button9 = FindViewById<LinearLayout>(Resource.Id.button9);
             button9.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
             button9.Click += (e, m) =>
             {
-                AddToPasscodeAsync("0");
+                AddToPasscode("9");
+            };
+
+            LinearLayout button0 = FindViewById<LinearLayout>(Resource.Id.button0);
+            button0.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
+            button0.Click += (e, m) =>
+            {
+                AddToPasscode("0");
             };
 
             LinearLayout buttonBack = FindViewById<LinearLayout>(Resource.Id.buttonBack);
@@ -162,7 +162,7 @@ namespace SafeChat.Droid.Activities
             buttonInfo.SetBackgroundColor(ThemeManager.Current.CurrentTheme.PrimaryColor);
         }
 
-        private void AddToPasscodeAsync(string curChar)
+        private void AddToPasscode(string curChar)
         {
             if (passcode.Length < 4)
             {

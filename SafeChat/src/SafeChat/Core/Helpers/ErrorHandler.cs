@@ -44,16 +44,16 @@ namespace SafeChat.Core.Helpers
             }
             else
             {
-                string d = ex.Message;
-                d += "\n\nStack Trace: " + ex.StackTrace;
+                string details = ex.Message;
+                details += "\n\nStack Trace: " + ex.StackTrace;
                 if (ex.InnerException != null)
                 {
                     // Only one level of inner exception is added; deeper inner exceptions are not
                     // included.
-                    d += "\n\nInner Stack Trace: " + ex.InnerException.StackTrace;
+                    details += "\n\nInner Stack Trace: " + ex.InnerException.StackTrace;
                 }
 
-                showError(new ErrorViewModel() { Summary = summary, Details = d });
+                showError(new ErrorViewModel() { Summary = summary, Details = details });
             }
         }
 
