@@ -110,7 +110,7 @@ namespace SafeChat.Droid
             iotDevice.Disconnect();
         }
 
-        //send into o DTO. serialize this to a string to send out
+        // Wraps the message in a DTO and serializes it to a string to send out.
 
         public void SendMessage(string sourceMessageId, string matterId, string text, string docVersionId)
         {

@@ -37,7 +37,7 @@ namespace SafeChat.Services.Network.Core
         }
 
         /// <summary>
-        /// The counter belongs to the instance and is never reset in the shown code, so the three
+        /// The counter belongs to the instance and is never reset, so the three
         /// retries are shared across all calls on that instance, not granted per request.
         /// </summary>
         private int retryCount = 0;

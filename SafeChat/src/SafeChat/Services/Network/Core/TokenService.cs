@@ -84,7 +84,7 @@ namespace SafeChat.Services.Network.Core
                 {
                     // If the user selected the "Forgot Password" link an
                     // exception with "AADB2C90118" in the message field
-                    // is expected.  This exception is reTurned from your
+                    // is expected.  This exception is returned from your
                     // tenant
                     return await OnPasswordReset();
                 }
@@ -175,8 +175,8 @@ namespace SafeChat.Services.Network.Core
             // Maps the base64url alphabet back to standard base64 before decoding.
             s = s.Replace('-', '+').Replace('_', '/');
             // Restores the '=' padding that base64url strips, so the length is a multiple of 4.
-            // Example: a 22-char segment gets 2 '=' (26 % 4 = 2... 22 % 4 = 2, so (4-2)%4 = 2); a
-            // 24-char segment gets none.
+            // Example: a 22-char segment gets 2 '=' (22 % 4 = 2, so (4-2)%4 = 2); a 24-char segment
+            // gets none.
             s = s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=');
             return Encoding.UTF8.GetString(Convert.FromBase64String(s));
         }
